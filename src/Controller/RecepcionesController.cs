@@ -7,8 +7,6 @@ using System.Web;
 using System.Web.Mvc;
 using MIROLIX.Core.Entities.Base;
 using MIROLIX.Flux;
-using MIROLIX.Flux.Entities;
-using MIROLIX.SGR.Core.Entities;
 using MIROLIX.SGR.Web.WebSite.Areas.SGR.Authorize;
 using MIROLIX.SGR.Web.WebSite.Areas.SGR.Comun;
 using MIROLIX.SGR.Web.WebSite.Areas.SGR.Models;

@@ -1,6 +1,5 @@
 using Microsoft.AspNet.Identity;
 using MIROLIX.Core.Business;
-using MIROLIX.Core.Web.ActionFilters;
 using MIROLIX.Flux;
 using MIROLIX.SCD;
 using MIROLIX.SGR.Business;
