@@ -23,15 +23,19 @@ namespace MIROLIX.Core.Data
             return connection;
         }
 
-        /// <summary>Makes the database from the scripts that appSettings "DatabaseScripts" lists (beside the
-        /// assemblies), when its file does not exist yet.</summary>
-        public static void EnsureCreated(string dataFile)
+        /// <summary>Makes the database file of the connection string from the scripts that appSettings
+        /// "DatabaseScripts" lists (beside the assemblies), when the file does not exist yet.</summary>
+        public static void EnsureCreated()
         {
+            DbConnectionStringBuilder builder = new DbConnectionStringBuilder();
+            builder.ConnectionString = ConfigurationManager.ConnectionStrings["SGR"].ConnectionString;
+            string dataFile = builder["Data Source"].ToString()
+                .Replace("|DataDirectory|", (string)AppDomain.CurrentDomain.GetData("DataDirectory") ?? ".");
             lock (creating)
             {
                 if (File.Exists(dataFile)) return;
-                Directory.CreateDirectory(Path.GetDirectoryName(dataFile));
-                string binFolder = AppDomain.CurrentDomain.RelativeSearchPath ?? AppDomain.CurrentDomain.BaseDirectory;
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(dataFile)));
+                string binFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, AppDomain.CurrentDomain.RelativeSearchPath ?? "");
                 using (DbConnection connection = Open())
                     foreach (string script in ConfigurationManager.AppSettings["DatabaseScripts"].Split(';'))
                         using (DbCommand command = connection.CreateCommand())
@@ -64,7 +68,8 @@ namespace MIROLIX.Core.Data
             using (DbCommand command = Command(connection, transaction, sql, parameters))
             using (DbDataReader reader = command.ExecuteReader())
             {
-                DataTable table = new DataTable();
+                DataSet set = new DataSet { EnforceConstraints = false };
+                DataTable table = set.Tables.Add();
                 table.Load(reader);
                 return table;
             }
