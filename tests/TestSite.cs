@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.Data;
+using MIROLIX.Core.Business;
+using System.Reflection;
+using System.Configuration;
 using System.Globalization;
 using System.IO;
 using System.Security.Claims;
@@ -33,6 +37,18 @@ namespace SGR.Tests
             MIROLIX.Core.Data.Database.EnsureCreated();
         }
 
+        /// <summary>Changes a setting for this run: the controllers read settings at each call, and Mono makes
+        /// AppSettings anew each time from its loaded configuration, which this changes.</summary>
+        public static void SetAppSetting(string key, string value)
+        {
+            object system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            ConfigurationManager.AppSettings.Get(0);
+            System.Configuration.Configuration config = (System.Configuration.Configuration)system.GetType()
+                .GetField("cfg", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(system);
+            config.AppSettings.Settings.Remove(key);
+            config.AppSettings.Settings.Add(key, value);
+        }
+
         /// <summary>A controller for a request of the user (staff by default) with the company selected.</summary>
         public static T Controller<T>(string userId = StaffId, string userName = StaffName, string company = Dalvozo,
             NameValueCollection form = null, HttpFileCollectionBase files = null, FakeSession session = null) where T : Controller, new()
@@ -52,10 +68,15 @@ namespace SGR.Tests
             context.Setup(c => c.Request).Returns(request.Object);
             context.Setup(c => c.Session).Returns(session);
             context.Setup(c => c.Items).Returns(new Dictionary<object, object>());
-            context.Setup(c => c.User).Returns(userId == null ? new ClaimsPrincipal(new ClaimsIdentity()) : new ClaimsPrincipal(new ClaimsIdentity(new[]
+            List<Claim> claims = new List<Claim>();
+            if (userId != null)
             {
-                new Claim(ClaimTypes.Name, userName), new Claim(ClaimTypes.NameIdentifier, userId)
-            }, "Forms")));
+                claims.Add(new Claim(ClaimTypes.Name, userName));
+                claims.Add(new Claim(ClaimTypes.NameIdentifier, userId));
+                foreach (DataRow row in new Users().SelectUserPermissionByUserName(userName).Rows)
+                    claims.Add(new Claim(ClaimTypes.Role, row["Rol"].ToString()));
+            }
+            context.Setup(c => c.User).Returns(new ClaimsPrincipal(new ClaimsIdentity(claims, userId == null ? null : "Forms")));
 
             T controller = new T();
             controller.ControllerContext = new ControllerContext(new RequestContext(context.Object, new RouteData()), controller);

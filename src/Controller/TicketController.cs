@@ -186,8 +186,8 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                         docuemnt.IdTicket = 0;
                         docuemnt.IdDocumentType = idDocumentType;
                         string Number = detailss.Split('|')[0];
-                        int x = 0;
-                        int.TryParse(Number, out x);
+                        long x = 0;
+                        long.TryParse(Number, out x);
                         docuemnt.Number = x;
                         docuemnt.InvoicingType = detailss.Split('|')[1];
                         docuemnt.Description = "";
@@ -305,13 +305,13 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                     document.FechaEmision = Convert.ToDateTime(item["FechaEmision"]);
                 }
 
-                if (item["FechaEmision"] != null && item["FechaEmision"].ToString() == "")
+                if (item["FechaVencimiento"] != null && item["FechaVencimiento"].ToString() == "")
                 {
                     document.FechaVencimiento = null;
                 }
                 else
                 {
-                    document.FechaVencimiento = Convert.ToDateTime(item["FechaEmision"]);
+                    document.FechaVencimiento = Convert.ToDateTime(item["FechaVencimiento"]);
                 }
 
                 document.MontoAfecto = item["MontoAfecto"].ToString();

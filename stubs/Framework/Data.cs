@@ -68,9 +68,15 @@ namespace MIROLIX.Core.Data
             using (DbCommand command = Command(connection, transaction, sql, parameters))
             using (DbDataReader reader = command.ExecuteReader())
             {
-                DataSet set = new DataSet { EnforceConstraints = false };
-                DataTable table = set.Tables.Add();
-                table.Load(reader);
+                DataTable table = new DataTable();
+                for (int i = 0; i < reader.FieldCount; i++)
+                    table.Columns.Add(reader.GetName(i), typeof(object));
+                object[] values = new object[reader.FieldCount];
+                while (reader.Read())
+                {
+                    reader.GetValues(values);
+                    table.Rows.Add(values);
+                }
                 return table;
             }
         }

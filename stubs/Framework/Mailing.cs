@@ -17,7 +17,7 @@ namespace MIROLIX.NTF.Mailing
             string fromAddress, string fromName)
         {
             client = new SmtpClient(host, port) { EnableSsl = enableSsl, Timeout = timeout };
-            if (!string.IsNullOrEmpty(userName))
+            if (!string.IsNullOrEmpty(password))
                 client.Credentials = new NetworkCredential(userName, password);
             sender = new MailAddress(fromAddress, fromName);
         }
