@@ -4,7 +4,7 @@
 set -e
 cd "$(dirname "$0")"
 need=()
-for package in mono-complete mono-fastcgi-server4 nginx-light; do
+for package in mono-complete mono-fastcgi-server4 nginx-light fonts-dejavu-core; do
   dpkg -s "$package" >/dev/null 2>&1 || need+=("$package")
 done
 if [ ${#need[@]} -gt 0 ]; then

@@ -32,6 +32,12 @@ namespace SGR.Tests
 
         static TestSite()
         {
+            // Under Mono the first use of System.Web's configuration (a SOAP client, HttpUtility, routes...) puts for good
+            // System.Web's configuration system, without the tests' appSettings and connection strings, in place: use it
+            // now, then put back a client configuration system, which reads the tests' config file.
+            HttpUtility.HtmlEncode("");
+            typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null,
+                Activator.CreateInstance(typeof(ConfigurationManager).Assembly.GetType("System.Configuration.ClientConfigurationSystem"), true));
             string folder = Path.Combine(Path.GetTempPath(), "sgr-tests-" + Guid.NewGuid().ToString("N"));
             AppDomain.CurrentDomain.SetData("DataDirectory", folder);
             MIROLIX.Core.Data.Database.EnsureCreated();
@@ -41,8 +47,8 @@ namespace SGR.Tests
         /// AppSettings anew each time from its loaded configuration, which this changes.</summary>
         public static void SetAppSetting(string key, string value)
         {
-            object system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             ConfigurationManager.AppSettings.Get(0);
+            object system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             System.Configuration.Configuration config = (System.Configuration.Configuration)system.GetType()
                 .GetField("cfg", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(system);
             config.AppSettings.Settings.Remove(key);

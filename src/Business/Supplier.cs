@@ -5,7 +5,7 @@ namespace MIROLIX.SGR.Business
 {
     public class Supplier : BusinessBase
     {
-        const string Columns = "s.IdEntity, s.Rut, s.SupplierName, s.SupplierName || ' - ' || s.Rut AS SupplierNameRut";
+        const string Columns = "s.IdEntity, s.Rut, s.SupplierName, s.Rut || ' ' || s.SupplierName AS SupplierNameRut";
 
         public Supplier(bool transactionScopeEnabled = false) : base(transactionScopeEnabled) { }
 

@@ -1,0 +1,1 @@
+<%@ Application Inherits="MIROLIX.SGR.Web.WebSite.MvcApplication" Language="C#" %>
