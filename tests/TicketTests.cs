@@ -129,6 +129,23 @@ namespace SGR.Tests
         }
 
         [Fact]
+        public void Saving_an_edited_ticket_replaces_its_text_documents_and_attachments()
+        {
+            long id = CreateTicket("Texto original");
+            FakeSession session = new FakeSession();
+            Controller<TicketController>(SupplierUserId, SupplierUserName, session: session).Edit(id);
+            Controller<TicketController>(SupplierUserId, SupplierUserName, session: session).DeleteAllAttachment();
+            NameValueCollection form = new NameValueCollection { { "Body", "Texto corregido" }, { "DocumentDataArray", TwoOrders.Split('|')[1] + "|" } };
+            TicketController controller = Controller<TicketController>(SupplierUserId, SupplierUserName, form: form, session: session);
+            Assert.IsType<RedirectToRouteResult>(controller.CreateQuery(
+                new TicketModels { IdTicket = id, SupplierRut = "S1", IdPriority = 1, Status = 2, Body = "Texto corregido" }));
+            DataTable ticket = Database.Select("SELECT Description, IdPriority FROM Ticket WHERE IdTicket = @p0", id);
+            Assert.Equal(new object[] { "Texto corregido", 1L }, ticket.Rows[0].ItemArray);
+            Assert.Equal(new object[] { 4500000102L }, Database.Select("SELECT Number FROM DocumentTicket WHERE IdTicket = @p0", id).Rows.Cast<DataRow>().Select(r => r[0]));
+            Assert.Equal(0L, Database.Select("SELECT COUNT(*) FROM Attachment WHERE IdTicket = @p0", id).Rows[0][0]);
+        }
+
+        [Fact]
         public void Questions_and_answers_move_the_ticket_and_show_in_its_history()
         {
             long id = CreateTicket("¿Cuándo se paga la orden?");
@@ -143,6 +160,7 @@ namespace SGR.Tests
             Assert.Equal(2L, Database.Select("SELECT IdStatus FROM Ticket WHERE IdTicket = @p0", id).Rows[0][0]);
 
             TicketController history = Controller<TicketController>();
+            Assert.Equal("Error", Controller<TicketController>(form: new NameValueCollection { { "IdTicket", "999999" }, { "Pregunta", "?" } }).SaveQuestion());
             Assert.Equal("History", ((ViewResult)history.History(id)).ViewName);
             string html = history.ViewBag.Texto;
             Assert.True(html.IndexOf("¿Cuándo se paga la orden?") < html.IndexOf("Se paga el viernes"));
