@@ -11,7 +11,7 @@ namespace MIROLIX.SGR.Business
     public class Ticket : BusinessBase
     {
         /// <summary>Sort expressions by the column index of the ticket list (DataTables' order[0][column]).</summary>
-        static readonly string[] OrderColumns = { "t.IdTicket", "t.IdTicket", "Prioridad", "Estado", "t.CreatedAt", "Responsable",
+        static readonly string[] OrderColumns = { "t.IdTicket", "t.IdTicket", "Prioridad", "Estado", "FechaCreacion", "Responsable",
                                                   "TDocumento", "RutProveedor", "Proveedor", "t.IdTicket" };
 
         const string DocumentTypeName = "CASE d.IdDocumentType WHEN 1 THEN 'Factura' WHEN 2 THEN 'OC' WHEN 3 THEN 'Recepciones' END";
@@ -103,7 +103,7 @@ namespace MIROLIX.SGR.Business
                 + (string.Equals(dir, "asc", StringComparison.OrdinalIgnoreCase) ? " ASC" : " DESC");
             DateTime noDate = new DateTime(1111, 11, 11);
             return Select(@"SELECT COUNT(*) OVER () AS Total, * FROM (
-                    SELECT t.IdTicket, t.CreatedAt, p.PriorityDescription AS Prioridad, s.StatusName AS Estado, t.CreatedAt AS FechaCreacion,
+                    SELECT t.IdTicket, p.PriorityDescription AS Prioridad, s.StatusName AS Estado, t.CreatedAt AS FechaCreacion,
                            COALESCE(u.FullName, t.IdUser) AS Responsable, sp.Rut AS RutProveedor, sp.SupplierName AS Proveedor,
                            (SELECT group_concat(DISTINCT " + DocumentTypeName + @") FROM DocumentTicket d WHERE d.IdTicket = t.IdTicket) AS TDocumento,
                            t.Description, t.IdUser, t.IdStatus, t.IdPriority, t.IdSupplier, t.IdCompany
@@ -113,7 +113,7 @@ namespace MIROLIX.SGR.Business
                   AND (@p1 IS NULL OR t.IdTicket = CAST(@p1 AS integer)) AND (@p2 IS NULL OR t.IdUser = @p2) AND (@p3 IS NULL OR t.IdStatus = CAST(@p3 AS integer))
                   AND (@p4 IS NULL OR EXISTS (SELECT 1 FROM DocumentTicket d WHERE d.IdTicket = t.IdTicket AND d.IdDocumentType = CAST(@p4 AS integer)))
                   AND (@p5 IS NULL OR t.IdPriority = CAST(@p5 AS integer)) AND (@p6 IS NULL OR t.IdSupplier = @p6)
-                  AND (@p7 IS NULL OR t.CreatedAt >= @p7) AND (@p8 IS NULL OR t.CreatedAt < @p8)
+                  AND (@p7 IS NULL OR t.FechaCreacion >= @p7) AND (@p8 IS NULL OR t.FechaCreacion < @p8)
                   AND (@p9 IS NULL OR t.Description LIKE @p9
                        OR EXISTS (SELECT 1 FROM Tracking tr WHERE tr.IdTicket = t.IdTicket AND tr.Message LIKE @p9)
                        OR EXISTS (SELECT 1 FROM DocumentTicket d WHERE d.IdTicket = t.IdTicket AND d.NDocument LIKE @p9))
@@ -129,8 +129,7 @@ namespace MIROLIX.SGR.Business
         /// <summary>The tickets whose ids are in the comma-separated list, for the Excel export.</summary>
         public DataTable SelectTicketSeleted(string idTickets)
         {
-            long id;
-            List<object> ids = (idTickets ?? "").Split(',').Where(i => long.TryParse(i, out id)).Select(i => (object)long.Parse(i)).ToList();
+            List<object> ids = (idTickets ?? "").Split(',').Select(i => long.TryParse(i, out long id) ? (object)id : null).Where(i => i != null).ToList();
             string parameters = ids.Count == 0 ? "NULL" : string.Join(", ", ids.Select((i, n) => "@p" + n));
             return Select(@"SELECT t.IdTicket, sp.Rut, sp.SupplierName, s.StatusName, p.PriorityDescription AS Prioridad, u.FullName,
                                    t.CreatedAt, t.Description
