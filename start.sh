@@ -20,7 +20,9 @@ if python3 -c 'import smtpd' 2>/dev/null; then
   python3 -u -W ignore -m smtpd -n -c DebuggingServer 127.0.0.1:2525 >>web/App_Data/mail.log 2>&1 & pids+=($!)
 fi
 fastcgi-mono-server4 --applications=/:"$PWD/web" --socket=tcp:127.0.0.1:$FASTCGI_PORT & pids+=($!)
-sed -e "s|@PORT@|$PORT|; s|@FASTCGI_PORT@|$FASTCGI_PORT|; s|@WEB@|$PWD/web|; s|@USER@|$(id -un) $(id -gn)|" nginx.conf >"$run/nginx.conf"
+sed -e "s|@PORT@|$PORT|; s|@FASTCGI_PORT@|$FASTCGI_PORT|; s|@WEB@|$PWD/web|" nginx.conf >"$run/nginx.conf"
+# started as root, nginx would run its workers as nobody, who may not read the checkout
+[ "$(id -u)" != 0 ] || echo 'user root;' >>"$run/nginx.conf"
 nginx -p "$run/" -c nginx.conf -e error.log & pids+=($!)
 for i in $(seq 60); do curl -sf -o /dev/null http://127.0.0.1:$PORT/Account/Login && break; sleep 2; done
 echo "SGR: http://127.0.0.1:$PORT/ (Ctrl-C para detener)"
