@@ -36,6 +36,15 @@ namespace SGR.Tests
         }
 
         [Fact]
+        public void Each_user_is_judged_on_their_own_roles_whoever_signed_in_before()
+        {
+            Assert.Null(Authorize(StaffId, StaffName, Quasanix).Result);
+            Assert.IsType<HttpUnauthorizedResult>(Authorize(SupplierUserId, SupplierUserName, Quasanix).Result);
+            Assert.Null(Authorize(SupplierUserId, SupplierUserName, Dalvozo).Result);
+            Assert.True(new CustomAuthorizeUserAttribute().CustomIsInRole(StaffId, "sgr_supplier_select_all", "Todas"));
+        }
+
+        [Fact]
         public void CustomIsInRole_checks_the_user_the_role_and_the_company()
         {
             Authorize(StaffId, StaffName, Dalvozo);

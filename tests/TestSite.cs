@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Data;
 using MIROLIX.Core.Business;
+using MIROLIX.SGR.Web.WebSite.Areas.SGR.Authorize;
 using System.Reflection;
 using System.Configuration;
 using System.Globalization;
@@ -86,6 +87,9 @@ namespace SGR.Tests
 
             T controller = new T();
             controller.ControllerContext = new ControllerContext(new RequestContext(context.Object, new RouteData()), controller);
+            // as on the site, the controllers' own [CustomAuthorizeUser] loads the user's permissions first
+            new CustomAuthorizeUserAttribute().OnAuthorization(new AuthorizationContext(controller.ControllerContext,
+                new Mock<ActionDescriptor> { DefaultValue = DefaultValue.Mock }.Object));
             return controller;
         }
     }

@@ -1,7 +1,9 @@
+using System.ComponentModel.DataAnnotations;
 using System.Data;
 using System.Linq;
 using System.Web.Mvc;
 using MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller;
+using MIROLIX.SGR.Web.WebSite.Areas.SGR.Models;
 using Xunit;
 using static SGR.Tests.TestSite;
 
@@ -40,6 +42,15 @@ namespace SGR.Tests
             Assert.Equal("La asociación se realizó con éxito", controller.TempData["ResultSuccessMessage"]);
             controller.Asociate(userId);
             Assert.Equal("S2,", (string)controller.ViewBag.ListSelected);
+        }
+
+        [Fact]
+        public void A_supplier_name_may_hold_spaces_periods_and_accents()
+        {
+            SupplierModels supplier = new SupplierModels { IdCompany = Dalvozo, NameSupplier = "Ferretería Los Andes Ltda." };
+            Assert.True(Validator.TryValidateObject(supplier, new ValidationContext(supplier), null, true));
+            supplier.NameSupplier = "Ferretería <Los Andes>";
+            Assert.False(Validator.TryValidateObject(supplier, new ValidationContext(supplier), null, true));
         }
 
         [Fact]

@@ -13,7 +13,9 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Authorize
     {
         //Validar atributo Custom
         //Serian los permisos de la aplicacion
+        //Guarda los permisos de cada usuario que ingresa; se cambia la lista completa, nunca se modifica en uso
         public static List<RolesPT> listPermission = new List<RolesPT>();
+        private static readonly object permissionLock = new object();
         private Users bssUsers;
 
         public CustomAuthorizeUserAttribute()
@@ -32,6 +34,15 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Authorize
             return false;
         }
 
+        //El usuario con sgr_supplier_select_all ve todos los proveedores; los demás, solo los asociados (por id o RUT)
+        public bool CustomIsSupplierOfUser(string idUser, string idSupplier)
+        {
+            if (CustomIsInRole(idUser, "sgr_supplier_select_all", "Todas"))
+                return true;
+            DataTable dt = new MIROLIX.SGR.Business.Supplier().SelectbyIdUser(idUser);
+            return dt != null && dt.AsEnumerable().Any(row => idSupplier == row["IdEntity"].ToString() || idSupplier == row["Rut"].ToString());
+        }
+
         protected override bool AuthorizeCore(HttpContextBase httpContext)
         {
             try
@@ -41,12 +52,11 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Authorize
                 if (httpContext.User.Identity.Name.ToString() != string.Empty)
                 {
                     var dt = bssUsers.SelectUserPermissionByUserName(httpContext.User.Identity.Name.ToString());
-                    if (dt != null && dt.Rows.Count > 0)
+                    if (dt != null)
                     {
-                        if (!(listPermission != null && listPermission.Count >= 1) ||
-                            listPermission.Count < dt.Rows.Count)
+                        lock (permissionLock)
                         {
-                            listPermission = new List<RolesPT>();
+                            var permissions = listPermission.Where(p => p.UserName != httpContext.User.Identity.Name).ToList();
                             foreach (DataRow row in dt.Rows)
                             {
                                 var rol = new RolesPT();
@@ -60,8 +70,9 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Authorize
                                 rol.RolName = row["Rol"].ToString();
                                 rol.UserName = row["UserName"].ToString();
 
-                                listPermission.Add(rol);
+                                permissions.Add(rol);
                             }
+                            listPermission = permissions;
                         }
                     }
                 }
@@ -79,7 +90,7 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Authorize
 
                 foreach (var role in listPermission)
                 {
-                    if (Roles == role.RolName && httpContext.Session["empresa_seleccionada"] != null && role.IdCompany == httpContext.Session["empresa_seleccionada"].ToString())
+                    if (Roles == role.RolName && role.UserName == httpContext.User.Identity.Name && httpContext.Session["empresa_seleccionada"] != null && role.IdCompany == httpContext.Session["empresa_seleccionada"].ToString())
                         return true;
                 }
 

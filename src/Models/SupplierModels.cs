@@ -15,7 +15,7 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Models
 
         [Display(Name = "Razón Social")]
         [MinLength(3, ErrorMessage = "Ingrese mínimo 3 caracteres")]
-        [RegularExpression(@"^[a-zA-Z0-9]+$", ErrorMessage = "La razón social contiene caracteres no permitidos")]
+        [RegularExpression(@"^[a-zA-Z0-9À-ÖØ-öø-ÿ .,&-]+$", ErrorMessage = "La razón social contiene caracteres no permitidos")]
         public string NameSupplier { get; set; }
 
         [Display(Name = "Personalidad")]
