@@ -70,7 +70,7 @@ namespace SGR.Tests
         [Fact]
         public void Excel_exports_hold_the_rows_asked_for()
         {
-            Assert.Equal(new[] { "4500002001", "4500002002", "4500002003", "4500002004" },
+            Assert.Equal(new[] { "4500002001", "4500002003" },
                 Sheet(Controller<OCController>().ExportExcel("", "", "2026-01-01", "2026-12-31", "S2")).Select(r => r[2]).Distinct());
             Assert.Equal(new[] { "5000002001", "5000002003" },
                 Sheet(Controller<RecepcionesController>().ExportExcel("", "", "2026-01-01", "2026-12-31", "S2")).Select(r => r[1]));
@@ -99,6 +99,27 @@ namespace SGR.Tests
             FacturasModels model = (FacturasModels)((ViewResult)Controller<FacturasController>().Details("1263", "S1", "33")).Model;
             Assert.Equal("En Proceso", model.Estado);
             Assert.Equal("$142,800.00", model.MontTotal);
+        }
+
+        [Fact]
+        public void A_supplier_user_gets_the_documents_of_its_own_suppliers_only()
+        {
+            T Supplier<T>() where T : Controller, new() => Controller<T>(SupplierUserId, SupplierUserName);
+            Assert.Equal(4, Rows(Supplier<OCController>().FindTicket_tbl_ajax("", "", "2026-01-01", "2026-12-31", "S1")).Length);
+            Assert.Empty(Rows(Supplier<OCController>().FindTicket_tbl_ajax("", "", "2026-01-01", "2026-12-31", "S2")));
+            Assert.Empty(Rows(Supplier<OCController>().FindTicket_tbl_ajax("", "", "2026-01-01", "2026-12-31", "96543210-8")));
+            Assert.Null(Supplier<OCController>().ObtenerPDF("4500002001", "S2"));
+            Assert.Null(Supplier<OCController>().ExportExcel("", "", "2026-01-01", "2026-12-31", "S2"));
+            Assert.Null(((OCModels)((ViewResult)Supplier<OCController>().Details("4500002001", "96543210-8")).Model).NameSupplier);
+            Assert.Empty(Rows(Supplier<RecepcionesController>().FindTicket_tbl_ajax("", "", "2026-01-01", "2026-12-31", "S2")));
+            Assert.Null(Supplier<RecepcionesController>().ExportExcel("", "", "2026-01-01", "2026-12-31", "S2"));
+            Assert.Null(((RecepcionesModels)((ViewResult)Supplier<RecepcionesController>().Details("4500002001", "96543210-8")).Model).NumDoc);
+            Assert.Empty(Rows(Supplier<FacturasController>().FindTicket_tbl_ajax("S2", "0", "", "", "", "", "", "")));
+            Assert.Null(Supplier<FacturasController>().ExportExcel("S2", "0", "", "", "", "", "", ""));
+            Assert.Null(((FacturasModels)((ViewResult)Supplier<FacturasController>().Details("8801", "S2", "33")).Model).Folio);
+            Assert.Empty(Rows(Supplier<TicketController>().FindOC_tbl_ajax("", "", "", "", "S2")));
+            Assert.Empty(Rows(Supplier<TicketController>().FindFactura_tbl_ajax("S2", "", "", "", "", "", "", "")));
+            Assert.Empty(Rows(Supplier<TicketController>().FindRecepcion_tbl_ajax("", "", "", "", "S2")));
         }
 
         [Fact]

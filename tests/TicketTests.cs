@@ -36,11 +36,11 @@ namespace SGR.Tests
             }
         }
 
-        static HttpFileCollectionBase Files(string name, byte[] content)
+        static HttpFileCollectionBase Files(string name, byte[] content, string type = "image/png")
         {
             Mock<HttpPostedFileBase> file = new Mock<HttpPostedFileBase>();
             file.Setup(f => f.FileName).Returns(name);
-            file.Setup(f => f.ContentType).Returns("image/png");
+            file.Setup(f => f.ContentType).Returns(type);
             file.Setup(f => f.ContentLength).Returns(content.Length);
             file.Setup(f => f.InputStream).Returns(new MemoryStream(content));
             Mock<HttpFileCollectionBase> files = new Mock<HttpFileCollectionBase>();
@@ -49,14 +49,14 @@ namespace SGR.Tests
             return files.Object;
         }
 
-        /// <summary>Opens a ticket as the supplier's user does: the new-ticket page, a photo uploaded, the form posted.</summary>
-        internal static long CreateTicket(string body, string documents = TwoOrders, string supplier = "S1")
+        /// <summary>Opens a ticket as the supplier's user (or staff) does: the new-ticket page, a photo uploaded, the form posted.</summary>
+        internal static long CreateTicket(string body, string documents = TwoOrders, string supplier = "S1", string userId = SupplierUserId, string userName = SupplierUserName)
         {
             FakeSession session = new FakeSession();
-            Controller<TicketController>(SupplierUserId, SupplierUserName, session: session).CreateQuery();
-            Controller<TicketController>(SupplierUserId, SupplierUserName, files: Files("foto;1.png", Png()), session: session).Upload();
+            Controller<TicketController>(userId, userName, session: session).CreateQuery();
+            Controller<TicketController>(userId, userName, files: Files("foto;1.png", Png()), session: session).Upload();
             NameValueCollection form = new NameValueCollection { { "Body", body }, { "DocumentDataArray", documents } };
-            TicketController controller = Controller<TicketController>(SupplierUserId, SupplierUserName, form: form, session: session);
+            TicketController controller = Controller<TicketController>(userId, userName, form: form, session: session);
             RedirectToRouteResult result = (RedirectToRouteResult)controller.CreateQuery(
                 new TicketModels { IdTicket = 0, SupplierRut = supplier, IdPriority = 3, Body = body });
             Assert.Equal("Ticket", result.RouteValues["controller"]);
@@ -94,6 +94,12 @@ namespace SGR.Tests
             Assert.Equal(Png().Length, ((byte[])attachment.Rows[0]["FileContent"]).Length);
             Assert.Equal("Diferencia de montos en las órdenes",
                 Database.Select("SELECT Message FROM Tracking WHERE IdTicket = @p0", id).Rows[0][0]);
+
+            NameValueCollection broken = new NameValueCollection { { "Body", "Sin tipo" }, { "DocumentDataArray", "4500000101;ZNB|" } };
+            TicketController controller = Controller<TicketController>(SupplierUserId, SupplierUserName, form: broken);
+            Assert.IsType<RedirectToRouteResult>(controller.CreateQuery(new TicketModels { SupplierRut = "S1", IdPriority = 3, Body = "Sin tipo" }));
+            Assert.Equal("Un error se produjo al guardar", controller.TempData["ResultErrorMessage"]);
+            Assert.Equal(id, Convert.ToInt64(Database.Select("SELECT MAX(IdTicket) FROM Ticket").Rows[0][0]));
         }
 
         [Fact]
@@ -153,7 +159,7 @@ namespace SGR.Tests
             Assert.Equal("OK", Controller<TicketController>(form: answer).SaveQuestion());
             Assert.Equal(3L, Database.Select("SELECT IdStatus FROM Ticket WHERE IdTicket = @p0", id).Rows[0][0]);
 
-            NameValueCollection question = new NameValueCollection { { "IdTicket", id.ToString() }, { "Pregunta", "¿Y la segunda orden?" } };
+            NameValueCollection question = new NameValueCollection { { "IdTicket", id.ToString() }, { "Pregunta", "¿Y la <b>segunda</b> orden?" } };
             TicketController supplier = Controller<TicketController>(SupplierUserId, SupplierUserName, form: question);
             Assert.Equal("OK", supplier.SaveQuestion());
             Assert.Equal("La pregunta se guardó con éxito", supplier.TempData["ResultSuccessMessage"]);
@@ -163,10 +169,40 @@ namespace SGR.Tests
             Assert.Equal("Error", Controller<TicketController>(form: new NameValueCollection { { "IdTicket", "999999" }, { "Pregunta", "?" } }).SaveQuestion());
             Assert.Equal("History", ((ViewResult)history.History(id)).ViewName);
             string html = history.ViewBag.Texto;
+            Assert.Contains("la &lt;b&gt;segunda&lt;/b&gt; orden", html);
+            Assert.DoesNotContain("<b>segunda", html);
+            html = HttpUtility.HtmlDecode(html);
             Assert.True(html.IndexOf("¿Cuándo se paga la orden?") < html.IndexOf("Se paga el viernes"));
             Assert.Contains("<span class=\"fa fa-comment text-info\"></span>", html);
             Assert.Contains("Respondido", html);
             Assert.Contains("<b>Usuario:</b> Ana Staff", html);
+        }
+
+        [Fact]
+        public void A_supplier_user_reaches_only_the_tickets_of_its_suppliers()
+        {
+            long other = CreateTicket("Consulta de otro proveedor", supplier: "S2", userId: StaffId, userName: StaffName);
+            NameValueCollection question = new NameValueCollection { { "IdTicket", other.ToString() }, { "Pregunta", "¿Y esto?" } };
+            Assert.Equal("Error", Controller<TicketController>(SupplierUserId, SupplierUserName, form: question).SaveQuestion());
+            Assert.Equal(1L, Database.Select("SELECT COUNT(*) FROM Tracking WHERE IdTicket = @p0", other).Rows[0][0]);
+            Assert.IsType<RedirectToRouteResult>(Controller<TicketController>(SupplierUserId, SupplierUserName).Edit(other));
+            Assert.IsType<RedirectToRouteResult>(Controller<TicketController>(SupplierUserId, SupplierUserName).History(other));
+
+            NameValueCollection form = new NameValueCollection { { "Body", "Mío" }, { "DocumentDataArray", TwoOrders } };
+            foreach (TicketModels model in new[] { new TicketModels { SupplierRut = "S2", IdPriority = 3, Body = "Mío" },
+                new TicketModels { IdTicket = other, SupplierRut = "S1", IdPriority = 3, Status = 2, Body = "Mío" } })
+            {
+                TicketController controller = Controller<TicketController>(SupplierUserId, SupplierUserName, form: form);
+                Assert.IsType<ViewResult>(controller.CreateQuery(model));
+                Assert.Equal("Un error se produjo al guardar", controller.TempData["ResultErrorMessage"]);
+            }
+            Assert.Equal(new object[] { other, "S2", "Consulta de otro proveedor" },
+                Database.Select("SELECT MAX(IdTicket), IdSupplier, Description FROM Ticket").Rows[0].ItemArray);
+
+            FileContentResult file = (FileContentResult)Controller<TicketController>(SupplierUserId, SupplierUserName).ExportExcel("," + other);
+            using (SpreadsheetDocument document = SpreadsheetDocument.Open(new MemoryStream(file.FileContents), false))
+                Assert.DoesNotContain(document.WorkbookPart.WorksheetParts.Single().Worksheet.Descendants<DocumentFormat.OpenXml.Spreadsheet.Cell>(),
+                    c => c.InnerText == other.ToString());
         }
 
         [Fact]
@@ -193,10 +229,12 @@ namespace SGR.Tests
                 rows[0].Skip(2).Take(7));
 
             Assert.Equal(second.ToString(), Find(Paging(0, 10), contain: "4500000777").Single()[1]);
-            Assert.Empty(Find(Paging(0, 10), supplier: "S2"));
+            Assert.Empty(Find(Paging(0, 10), supplier: "S2", contain: "4500000777"));
             string[][] ascending = Find(Paging(0, 2, "1", "asc", "Ferretería"));
             Assert.True(long.Parse(ascending[0][1]) < long.Parse(ascending[1][1]));
             Assert.Equal(first.ToString(), Find(Paging(1, 1, "1", "desc", "Ferretería"))[0][1]);
+            JsonResult undated = (JsonResult)Controller<TicketController>(form: Paging(0, 10)).FindTicket_tbl_ajax("", "", "", first.ToString(), "0", "0", "0", "0", "0");
+            Assert.Equal(first.ToString(), ((FunctionComun.DataTableAjax)undated.Data).data.Single()[1]);
         }
 
         [Fact]
@@ -222,12 +260,13 @@ namespace SGR.Tests
             FakeSession session = new FakeSession();
             Controller<TicketController>(session: session).CreateQuery();
             Controller<TicketController>(files: Files("uno.png", Png()), session: session).Upload();
-            Controller<TicketController>(files: Files("dos.png", Png()), session: session).Upload();
+            byte[] pdf = System.Text.Encoding.ASCII.GetBytes("%PDF-1.4\n%%EOF\n");
+            Controller<TicketController>(files: Files("dos.pdf", pdf, "application/pdf"), session: session).Upload();
             TicketController controller = Controller<TicketController>(session: session);
 
             string json = Newtonsoft.Json.JsonConvert.SerializeObject(((JsonResult)controller.GetAttachments()).Data);
-            Assert.Equal("{\"files\":[{\"id\":1,\"name\":\"uno.png\",\"size\":50,\"tipo\":1},{\"id\":2,\"name\":\"dos.png\",\"size\":50,\"tipo\":1}]}", json);
-            Assert.Equal(Png(), controller.DownloadFileByName("dos.png").FileContents);
+            Assert.Equal("{\"files\":[{\"id\":1,\"name\":\"uno.png\",\"size\":50,\"tipo\":1},{\"id\":2,\"name\":\"dos.pdf\",\"size\":50,\"tipo\":1}]}", json);
+            Assert.Equal(pdf, controller.DownloadFileByName("dos.pdf").FileContents);
             Assert.Equal("uno.png", controller.DeleteAttachment("uno.png"));
             Assert.Null(controller.DownloadFileByName("uno.png"));
             controller.DeleteAllAttachment();

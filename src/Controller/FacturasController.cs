@@ -75,6 +75,8 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                     rutProveedor = dt.Rows[0]["Rut"].ToString();
                 }
 
+                if (!new CustomAuthorizeUserAttribute().CustomIsSupplierOfUser(User.Identity.GetUserId(), rutProveedor))
+                    rutProveedor = "";
                 if (rutProveedor != "")
                 {
                     ZSD_WS_FACTURAS_RECIBIDAS enviar = new ZSD_WS_FACTURAS_RECIBIDAS();
@@ -332,6 +334,8 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
               
                 
                 long contador = 0;
+                if (!new CustomAuthorizeUserAttribute().CustomIsSupplierOfUser(User.Identity.GetUserId(), proveedor))
+                    proveedor = "0";
                 if (proveedor != "0")
                 {
                     ZSD_WS_FACTURAS_RECIBIDAS enviar = new ZSD_WS_FACTURAS_RECIBIDAS();
@@ -443,6 +447,8 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                     proveedor = dt.Rows[0]["Rut"].ToString();
                 }
 
+                if (!new CustomAuthorizeUserAttribute().CustomIsSupplierOfUser(User.Identity.GetUserId(), proveedor))
+                    proveedor = "0";
                 if (proveedor != "0")
                 {
                     SLDocument Doc = new SLDocument();
@@ -614,6 +620,7 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
             {
                 Log.WriteLog(EventType.Error, "Facturas", ex, User.Identity.GetUserId());
                 TempData["ResultErrorMessage"] = ("Un error se produjo al descargar el Excel");
+                return RedirectToAction("Index");
             }
 
             return null;

@@ -95,6 +95,8 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
             {
 
                 int valueRow = 0;
+                if (!new CustomAuthorizeUserAttribute().CustomIsSupplierOfUser(User.Identity.GetUserId(), rut))
+                    Id = "0";
                 if (Id != "0")
                 {
                     ZMM_WS_VER_ORDENES_COMPRA req = new ZMM_WS_VER_ORDENES_COMPRA();
@@ -322,6 +324,8 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                 }
 
                 long contador = 0;
+                if (!new CustomAuthorizeUserAttribute().CustomIsSupplierOfUser(User.Identity.GetUserId(), Proveedor))
+                    Proveedor = "0";
                 if (Proveedor != "0")
                 {
                     ZMM_WS_VER_ORDENES_COMPRA req = new ZMM_WS_VER_ORDENES_COMPRA();
@@ -350,7 +354,6 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                     List<string> Ordenes = new List<string>();
                     foreach (ZMM_T_OUT_OC item in otd.E_TABLA)
                     {
-                        contador++;
                         bool flag = false;
                         foreach(string STRINGC in Ordenes)
                         {
@@ -361,6 +364,7 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                         }
                         if (!flag)
                         {
+                            contador++;
                             List<string> Lista = new List<string>();
                             Lista.Add(item.NUMOC.ToString());
                             Lista.Add(item.TIPOC);
@@ -372,7 +376,7 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                             Lista.Add(item.LUGENTR);
                             Lista.Add(item.ESTOC);
                             Lista.Add(decimal.Parse(item.SALDOC).ToString("C", 
-                                CultureInfo.CreateSpecificCulture("es-CL")));
+                                CultureInfo.CreateSpecificCulture("en-US")));
                             Lista.Add(item.NUMOC.ToString());
                             Lista.Add(item.NUMOC.ToString());
                             dataTable.data.Add(Lista.ToArray());
@@ -413,6 +417,8 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                 }
 
                 long contador = 0;
+                if (!new CustomAuthorizeUserAttribute().CustomIsSupplierOfUser(User.Identity.GetUserId(), Proveedor))
+                    Proveedor = "0";
                 if (Proveedor != "0"  && OrdenCompra != "")
                 {
                     /*Consumo SOAP*/
@@ -449,7 +455,8 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
             catch (Exception ex)
             {
                 this.Log.WriteLog(EventType.ERROR, "OC LoadOCList", ex, User.Identity.GetUserId());
-                return null;
+                this.TempData["ResultErrorMessage"] = "Un error se produjo al obtener el PDF";
+                return RedirectToAction("Index");
             }
         }
 
@@ -474,6 +481,8 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                     Proveedor = res.Rows[0]["Rut"].ToString();
                 }
 
+                if (!new CustomAuthorizeUserAttribute().CustomIsSupplierOfUser(User.Identity.GetUserId(), Proveedor))
+                    Proveedor = "0";
                 if (Proveedor != "0")
                 {
                     SLDocument sl = new SLDocument();
@@ -501,13 +510,13 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                     req.I_FECHAD = FechaDesde;
                     req.I_FECHAH = FechaHasta;
                     req.I_NUMOC = OrdenCompra;
+                    req.I_ORGCOMP = "";
                     if (Session["empresa_seleccionada"].ToString() == "256A7808-7B0B-4B1B-B3AF-718ED3A59C81")
                         req.I_ORGCOMP = "CL02";
                     else
                     {
                         req.I_ORGCOMP = "CL03";
                     }
-                    req.I_ORGCOMP = "";
                     req.I_RUTPROV = Proveedor;
 
                     string user = System.Configuration.ConfigurationManager.AppSettings["UserWSOc"];

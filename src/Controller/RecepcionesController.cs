@@ -68,6 +68,8 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
             try
             {
                 int x = 0;
+                if (!new CustomAuthorizeUserAttribute().CustomIsSupplierOfUser(User.Identity.GetUserId(), rut))
+                    Id = "0";
                 if (Id != "0")
                 {
                     ZMM_WS_RECEPCION_MAT_SERV zw = new ZMM_WS_RECEPCION_MAT_SERV();
@@ -263,6 +265,8 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                     Proveedor = items.Rows[0]["Rut"].ToString();
                 }
                 long count = 0;
+                if (!new CustomAuthorizeUserAttribute().CustomIsSupplierOfUser(User.Identity.GetUserId(), Proveedor))
+                    Proveedor = "0";
                 if (Proveedor != "0")
                 {
                     ZMM_WS_RECEPCION_MAT_SERV zw = new ZMM_WS_RECEPCION_MAT_SERV();
@@ -338,6 +342,8 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                     Proveedor = items.Rows[0]["Rut"].ToString();
                 }
                 long count = 0;
+                if (!new CustomAuthorizeUserAttribute().CustomIsSupplierOfUser(User.Identity.GetUserId(), Proveedor))
+                    Proveedor = "0";
                 if (Proveedor != "0")
                 {
 
@@ -455,6 +461,8 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
             catch (Exception ex)
             {
                 Log.WriteLog(EventType.Error, "OC LoadOCList", ex, User.Identity.GetUserId());
+                TempData["ResultErrorMessage"] = "Un error se produjo al descargar el Excel";
+                return RedirectToAction("Index");
             }
             return null;
         }

@@ -228,6 +228,8 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
         #region Edit
         public ActionResult Edit(long idTicket)
         {
+            if (!IsTicketOfUser(idTicket))
+                return RedirectToRoute(new { action = "index", controller = "Ticket", area = "SGR" });
             Session["ListAttachment" + User.Identity.GetUserId()] = new List<PritadorAttachment>();
             listdocument = new List<PritadorDocumentTicket>();
             ViewBag.Title = "Ticket";
@@ -420,6 +422,12 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
 
                 this.ViewBag.ListDocumentSelected = listdocument2;
 
+                if (!new CustomAuthorizeUserAttribute().CustomIsSupplierOfUser(User.Identity.GetUserId(), model.SupplierRut) || (model.IdTicket != 0 && !IsTicketOfUser(model.IdTicket)))
+                {
+                    this.TempData["ResultErrorMessage"] = "Un error se produjo al guardar";
+                    return View(model);
+                }
+
                 if (model.IdTicket == 0)
                 {
                     ticket.IdStatus = 2;
@@ -466,13 +474,14 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                         body = str.ReadToEnd(); //paso 3 - settear la variable q contiene la ruta de la plantilla, 
                                                 //con lo que leyo el obj de la plantilla
                                                 //.. aqui reemplazo puntos x integers en la plantilla
+                        str.Close();
 
                         body = body.Replace("{@RutProveedor}", dtSupplier.Rows[0]["Rut"].ToString());
                         body = body.Replace("{@NombreProveedor}", dtSupplier.Rows[0]["SupplierName"].ToString());
                         body = body.Replace("{@Giro}", dtSupplier.Rows[0]["Giro"].ToString());
                         body = body.Replace("{@Sucursal}", dtSupplier.Rows[0]["Sucursal"].ToString());
                         body = body.Replace("{@IdTicket}", ticket.IdTicket.ToString());
-                        body = body.Replace("{@Question}", ticket.Description);
+                        body = body.Replace("{@Question}", HttpUtility.HtmlEncode(ticket.Description));
                         body = body.Replace("{@mensajeFecha}", DateTime.Now.ToString("dd-MM-yyyy"));
 
                         string emailContactoDalvozo = ConfigurationManager.AppSettings["EmailContactoDalvozo"];
@@ -508,9 +517,15 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
 
                         new System.Threading.Thread(() =>
                         {
-                            MIROLIX.NTF.Mailing.SMTPMailSender sm = new MIROLIX.NTF.Mailing.SMTPMailSender(hostServer, portServer, enableSSL, timeOut, userServer, passServer, userServer, emailName);
-                            sm.SendMail(emailAdmin, "Alerta Nuevo Ticket", body, null, null, "no-reply@mailer.example", "Dalvozo", emailCO);
-
+                            try
+                            {
+                                MIROLIX.NTF.Mailing.SMTPMailSender sm = new MIROLIX.NTF.Mailing.SMTPMailSender(hostServer, portServer, enableSSL, timeOut, userServer, passServer, userServer, emailName);
+                                sm.SendMail(emailAdmin, "Alerta Nuevo Ticket", body, null, null, "no-reply@mailer.example", "Dalvozo", emailCO);
+                            }
+                            catch (Exception e)
+                            {
+                                this.Log.WriteLog(EventType.Error, "Ticket SendMail", e, ticket.IdUser);
+                            }
                         }).Start();
 
 
@@ -536,6 +551,7 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
             catch (Exception e)
             {
                 this.Log.WriteLog(EventType.Error, "Ticket SaveQuestion", e, User.Identity.GetUserId());
+                this.TempData["ResultErrorMessage"] = "Un error se produjo al guardar";
             }
             return RedirectToRoute(new { action = "index", controller = "Ticket", area = "SGR" });
 
@@ -551,6 +567,8 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
         /// <returns></returns>
         public ActionResult History(long IdTicket)
         {
+            if (!IsTicketOfUser(IdTicket))
+                return RedirectToRoute(new { action = "index", controller = "Ticket", area = "SGR" });
             Tracking bTracking = new Tracking(this.TransactionScopeEnabled);
             DataTable dt = bTracking.SelectByTicket(IdTicket);
             DateTime datetime = new DateTime(1900, 1, 1);
@@ -609,7 +627,7 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                     sHtml += "       </p>";
                     sHtml += "   </div>";
                     sHtml += "   <div class=\"timeline-body\">";
-                    sHtml += "       <p>" + dr["Message"].ToString() + "</p>";
+                    sHtml += "       <p>" + HttpUtility.HtmlEncode(dr["Message"].ToString()) + "</p>";
                     sHtml += "       <p><b>Usuario:</b> " + dr["UserName"].ToString() + "</p>";
                     sHtml += "   </div>";
 
@@ -721,8 +739,8 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
             Session["Ticket_" + User.Identity.GetUserId() + "_estado"] = IdStatus;
             Session["Ticket_" + User.Identity.GetUserId() + "_responsable"] = IdUser;
             Session["Ticket_" + User.Identity.GetUserId() + "_prioridad"] = IdPriority;
-            Session["Ticket_" + User.Identity.GetUserId() + "_fechaDesde"] = Convert.ToDateTime(fechaDesde);
-            Session["Ticket_" + User.Identity.GetUserId() + "_fechaHasta"] = Convert.ToDateTime(fechaHasta);
+            Session["Ticket_" + User.Identity.GetUserId() + "_fechaDesde"] = Convert.ToDateTime(fechaDesde == "" ? null : fechaDesde);
+            Session["Ticket_" + User.Identity.GetUserId() + "_fechaHasta"] = Convert.ToDateTime(fechaHasta == "" ? null : fechaHasta);
 
             int draw = int.Parse(Request["draw"].ToString());
             int start = int.Parse(Request["start"].ToString());
@@ -810,6 +828,8 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
 
                 long Count = 0;
 
+                if (!new CustomAuthorizeUserAttribute().CustomIsSupplierOfUser(User.Identity.GetUserId(), Proveedor))
+                    Proveedor = "0";
                 if (Proveedor != "0")
                 {
                     WSOrdenesdeCompra.ZMM_WS_VER_ORDENES_COMPRA waux = new WSOrdenesdeCompra.ZMM_WS_VER_ORDENES_COMPRA();
@@ -894,6 +914,8 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
 
 
                 long Count = 0;
+                if (!new CustomAuthorizeUserAttribute().CustomIsSupplierOfUser(User.Identity.GetUserId(), proveedor))
+                    proveedor = "0";
                 if (proveedor != "0")
                 {
                     WSFacturasRecibidas.ZSD_WS_FACTURAS_RECIBIDAS waux = new WSFacturasRecibidas.ZSD_WS_FACTURAS_RECIBIDAS();
@@ -993,6 +1015,8 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
 
                 long Count = 0;
 
+                if (!new CustomAuthorizeUserAttribute().CustomIsSupplierOfUser(User.Identity.GetUserId(), Proveedor))
+                    Proveedor = "0";
                 if (Proveedor != "0")
                 {
                     WSRecepciones.ZMM_WS_RECEPCION_MAT_SERV waux = new WSRecepciones.ZMM_WS_RECEPCION_MAT_SERV();
@@ -1235,7 +1259,9 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                     array = reader.ReadBytes(file.ContentLength);
                 }
                 MemoryStream ms = new MemoryStream(array);
-                Image image = Image.FromStream(ms);
+                Image image = file.ContentType.StartsWith("image/") ? Image.FromStream(ms) : null;
+                if (image != null) image.Dispose();
+                ms.Dispose();
                 string urlFile = string.Empty;
                 am.ContainerName = System.Environment.MachineName;
                 am.FileName = file.FileName.Replace(";", "");
@@ -1351,6 +1377,8 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                     this.Log.WriteLog(EventType.Error, "Ticket SaveQuestion", this.Result.Exception, User.Identity.GetUserId());
                     this.TempData["ResultErrorMessage"] = "Un error se produjo al cargar proveedor por usuario.";
                 }
+                if (!IsTicketOfUser(tracking.IdTicket))
+                    return "Error";
                 foreach (DataRow dr in dtUserSupplier.Rows)
                 {
                     if (dr["IdSupplier"].ToString() == dtTicket.Rows[0]["IdSupplier"].ToString())
@@ -1420,13 +1448,14 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                 body = str.ReadToEnd(); //paso 3 - settear la variable q contiene la ruta de la plantilla, 
                 //con lo que leyo el obj de la plantilla
                 //.. aqui reemplazo puntos x integers en la plantilla
+                str.Close();
 
                 body = body.Replace("{@RutProveedor}", dtSupplier.Rows[0]["Rut"].ToString());
                 body = body.Replace("{@NombreProveedor}", dtSupplier.Rows[0]["SupplierName"].ToString());
                 body = body.Replace("{@Giro}", dtSupplier.Rows[0]["Giro"].ToString());
                 body = body.Replace("{@Sucursal}", dtSupplier.Rows[0]["Sucursal"].ToString());
                 body = body.Replace("{@IdTicket}", tracking.IdTicket.ToString());
-                body = body.Replace("{@Question}", tracking.Message);
+                body = body.Replace("{@Question}", HttpUtility.HtmlEncode(tracking.Message));
                 body = body.Replace("{@mensajeFecha}", DateTime.Now.ToString("dd-MM-yyyy"));
 
                 string emailContactoDalvozo = ConfigurationManager.AppSettings["EmailContactoDalvozo"];
@@ -1459,9 +1488,15 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                     //Se le comunica a adminTicket que el proveedor realizó una nueva pregunta sobre el ticket.
                     new System.Threading.Thread(() =>
                     {
-                        MIROLIX.NTF.Mailing.SMTPMailSender sm = new MIROLIX.NTF.Mailing.SMTPMailSender(hostServer, portServer, enableSSL, timeOut, userServer, passServer, userServer, emailName);
-                        sm.SendMail(emailAdmin, "Alerta de Nueva Pregunta", body, null, null, "no-reply@mailer.example", "Dalvozo", emailCO);
-
+                        try
+                        {
+                            MIROLIX.NTF.Mailing.SMTPMailSender sm = new MIROLIX.NTF.Mailing.SMTPMailSender(hostServer, portServer, enableSSL, timeOut, userServer, passServer, userServer, emailName);
+                            sm.SendMail(emailAdmin, "Alerta de Nueva Pregunta", body, null, null, "no-reply@mailer.example", "Dalvozo", emailCO);
+                        }
+                        catch (Exception e)
+                        {
+                            this.Log.WriteLog(EventType.Error, "Ticket SendMail", e, tracking.IdUser);
+                        }
                     }).Start();
                 }
 
@@ -1469,9 +1504,15 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                 {
                     new System.Threading.Thread(() =>
                     {
-                        MIROLIX.NTF.Mailing.SMTPMailSender sm = new MIROLIX.NTF.Mailing.SMTPMailSender(hostServer, portServer, enableSSL, timeOut, userServer, passServer, userServer, emailName);
-                        sm.SendMail(dtUSp.Rows[0]["MailAddress"].ToString(), "Alerta de Nueva Respuesta", body, null, null, "no-reply@mailer.example", "Dalvozo", emailCO);
-
+                        try
+                        {
+                            MIROLIX.NTF.Mailing.SMTPMailSender sm = new MIROLIX.NTF.Mailing.SMTPMailSender(hostServer, portServer, enableSSL, timeOut, userServer, passServer, userServer, emailName);
+                            sm.SendMail(dtUSp.Rows[0]["MailAddress"].ToString(), "Alerta de Nueva Respuesta", body, null, null, "no-reply@mailer.example", "Dalvozo", emailCO);
+                        }
+                        catch (Exception e)
+                        {
+                            this.Log.WriteLog(EventType.Error, "Ticket SendMail", e, tracking.IdUser);
+                        }
                     }).Start();
                 }
 
@@ -1555,6 +1596,8 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                 iStartCol = 1;
                 foreach (DataRow dr in dt.Rows)
                 {
+                    if (!new CustomAuthorizeUserAttribute().CustomIsSupplierOfUser(User.Identity.GetUserId(), dr["Rut"].ToString()))
+                        continue;
                     var colManejo = 0;
 
                     foreach (object oItem in dr.ItemArray)
@@ -1586,6 +1629,14 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
             }
         }
         #endregion
+
+        //El ticket existe y es de un proveedor que el usuario puede ver
+        private bool IsTicketOfUser(long idTicket)
+        {
+            DataTable dtTicket = new TicketBusiness(false).SelectOne(idTicket);
+            return dtTicket != null && dtTicket.Rows.Count > 0 &&
+                new CustomAuthorizeUserAttribute().CustomIsSupplierOfUser(User.Identity.GetUserId(), dtTicket.Rows[0]["IdSupplier"].ToString());
+        }
 
         public static List<PritadorDocumentTicket> listdocument = new List<PritadorDocumentTicket>();    
     }
