@@ -1377,7 +1377,7 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                     this.Log.WriteLog(EventType.Error, "Ticket SaveQuestion", this.Result.Exception, User.Identity.GetUserId());
                     this.TempData["ResultErrorMessage"] = "Un error se produjo al cargar proveedor por usuario.";
                 }
-                if (!IsTicketOfUser(tracking.IdTicket))
+                if (!new CustomAuthorizeUserAttribute().CustomIsSupplierOfUser(tracking.IdUser, dtTicket.Rows[0]["IdSupplier"].ToString()))
                     return "Error";
                 foreach (DataRow dr in dtUserSupplier.Rows)
                 {
