@@ -49,7 +49,7 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
             if (this.Result.HasError)
             {
                 this.Log.WriteLog(
-                EventType.ERROR, "Supplier LoadSupplierList", this.Result.Exception, User.Identity.GetUserId());
+                EventType.Error, "Supplier LoadSupplierList", this.Result.Exception, User.Identity.GetUserId());
                 this.TempData["ResultErrorMessage"] = "Un error se produjo al cargar el listado de Proveedores.";
 
             }
@@ -150,7 +150,7 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
             }
             catch (Exception ex)
             {
-                this.Log.WriteLog(EventType.ERROR, "Supplier", ex, User.Identity.GetUserId());
+                this.Log.WriteLog(EventType.Error, "Supplier", ex, User.Identity.GetUserId());
                 this.TempData["ResultErrorMessage"] = "Un error se produjo al cargar la página";
             }
             return View("DetalleOC",model);
@@ -169,7 +169,7 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                     if (this.Result.HasError)
                     {
                         this.Log.WriteLog(
-                        EventType.ERROR, "Supplier LoadSupplierList", this.Result.Exception, User.Identity.GetUserId());
+                        EventType.Error, "Supplier LoadSupplierList", this.Result.Exception, User.Identity.GetUserId());
                         this.TempData["ResultErrorMessage"] = "Un error se produjo al cargar el listado de Proveedores.";
 
                     }
@@ -214,7 +214,7 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
             catch (Exception ex)
             {
                 this.Log.WriteLog(
-                   EventType.ERROR, "Supplier LoadSupplierList", ex, User.Identity.GetUserId());
+                   EventType.Error, "Supplier LoadSupplierList", ex, User.Identity.GetUserId());
             }
 
         }
@@ -237,7 +237,7 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                 if (this.Result.HasError)
                 {
                     this.Log.WriteLog(
-                    EventType.ERROR, "Supplier LoadSupplierList", this.Result.Exception, User.Identity.GetUserId());
+                    EventType.Error, "Supplier LoadSupplierList", this.Result.Exception, User.Identity.GetUserId());
                     this.TempData["ResultErrorMessage"] = "Un error se produjo al cargar el listado de Proveedores.";
                 }
                 if (resad != null && resad.Rows.Count > 0)
@@ -250,7 +250,7 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
             if (this.Result.HasError)
             {
                 this.Log.WriteLog(
-                EventType.ERROR, "Supplier LoadSupplierList", this.Result.Exception, User.Identity.GetUserId());
+                EventType.Error, "Supplier LoadSupplierList", this.Result.Exception, User.Identity.GetUserId());
                 this.TempData["ResultErrorMessage"] = "Un error se produjo al cargar el listado de Proveedores.";
             }
             if (res != null && res.Rows.Count > 0)
@@ -315,7 +315,7 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                 if (this.Result.HasError)
                 {
                     this.Log.WriteLog(
-                    EventType.ERROR, "Supplier LoadSupplierList", this.Result.Exception, User.Identity.GetUserId());
+                    EventType.Error, "Supplier LoadSupplierList", this.Result.Exception, User.Identity.GetUserId());
                     this.TempData["ResultErrorMessage"] = "Un error se produjo al cargar el listado de Proveedores.";
                 }
                 if (res != null && res.Rows.Count > 0)
@@ -391,7 +391,7 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
             }
             catch (Exception ex)
             {
-                this.Log.WriteLog(EventType.ERROR, "OC LoadOCList", ex, User.Identity.GetUserId());
+                this.Log.WriteLog(EventType.Error, "OC LoadOCList", ex, User.Identity.GetUserId());
             }
             return Json(dataTable, JsonRequestBehavior.AllowGet);
         }
@@ -408,7 +408,7 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                 if (this.Result.HasError)
                 {
                     this.Log.WriteLog(
-                    EventType.ERROR, "Supplier LoadSupplierList", this.Result.Exception, User.Identity.GetUserId());
+                    EventType.Error, "Supplier LoadSupplierList", this.Result.Exception, User.Identity.GetUserId());
                     this.TempData["ResultErrorMessage"] = "Un error se produjo al cargar el listado de Proveedores.";
                 }
                 if (res != null && res.Rows.Count > 0)
@@ -454,7 +454,7 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
             }
             catch (Exception ex)
             {
-                this.Log.WriteLog(EventType.ERROR, "OC LoadOCList", ex, User.Identity.GetUserId());
+                this.Log.WriteLog(EventType.Error, "OC LoadOCList", ex, User.Identity.GetUserId());
                 this.TempData["ResultErrorMessage"] = "Un error se produjo al obtener el PDF";
                 return RedirectToAction("Index");
             }
@@ -473,7 +473,7 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                 if (this.Result.HasError)
                 {
                     this.Log.WriteLog(
-                    EventType.ERROR, "Supplier LoadSupplierList", this.Result.Exception, User.Identity.GetUserId());
+                    EventType.Error, "Supplier LoadSupplierList", this.Result.Exception, User.Identity.GetUserId());
                     this.TempData["ResultErrorMessage"] = "Un error se produjo al cargar el listado de Proveedores.";
                 }
                 if (res != null && res.Rows.Count > 0)
@@ -633,7 +633,7 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
             }
             catch (System.Exception ex)
             {
-                this.Log.WriteLog(EventType.ERROR, className, ex, User.Identity.GetUserId());
+                this.Log.WriteLog(EventType.Error, className, ex, User.Identity.GetUserId());
                 this.TempData["ResultErrorMessage"] = "Un error se produjo al cargar esta página.";
             }
             return null;

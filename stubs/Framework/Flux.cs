@@ -8,8 +8,7 @@ namespace MIROLIX.Flux
 {
     public enum EventType
     {
-        Error,
-        ERROR = Error
+        Error
     }
 
     public class Log
