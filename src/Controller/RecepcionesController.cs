@@ -125,10 +125,10 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                 DataTable supplierList = null;
                 if (idUser != null)
                 {
-                    var item = new Business.Supplier(TransactionScopeEnabled);
+                    var supplier = new Business.Supplier(TransactionScopeEnabled);
                     //Obtiene la lista de registros.
-                    supplierList = item.SelectbyIdUser(idUser);
-                    Result = item.Result;
+                    supplierList = supplier.SelectbyIdUser(idUser);
+                    Result = supplier.Result;
                     if (Result.HasError)
                     {
                         //Escribe el error en el log.
@@ -190,9 +190,9 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
             }
             else
             {
-                var item2 = new Business.UserSupplier();
-                DataTable us = item2.SelectByUser(User.Identity.GetUserId());
-                Result = item2.Result;
+                var userSupplier = new Business.UserSupplier();
+                DataTable us = userSupplier.SelectByUser(User.Identity.GetUserId());
+                Result = userSupplier.Result;
                 if (Result.HasError)
                 {
                     //Escribe el error en el log.
@@ -205,7 +205,7 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                 else filters.Add("scdvar_IdEntity", "Sin Supplier");
             }
 
-            var mission = core.ReadEntityValues("Supplier", filters);
+            var suppliers = core.ReadEntityValues("Supplier", filters);
 
             Result = core.Result;
             if (Result.HasError)
@@ -216,13 +216,13 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                 TempData["ResultErrorMessage"] = "Un error se produjo al cargar el listado de Proveedores.";
             }
 
-            if (mission != null && mission.Rows.Count > 0)
+            if (suppliers != null && suppliers.Rows.Count > 0)
             {
-                ViewBag.SupplierList = FunctionComun.LoadSelectListItem(mission, "SupplierName", "IdEntity", null, mission.Rows[0]["IdEntity"].ToString(), null, "- Seleccione -", "0");
+                ViewBag.SupplierList = FunctionComun.LoadSelectListItem(suppliers, "SupplierName", "IdEntity", null, suppliers.Rows[0]["IdEntity"].ToString(), null, "- Seleccione -", "0");
             }
             else
             {
-                ViewBag.SupplierList = FunctionComun.LoadSelectListItem(mission, "SupplierName", "IdEntity", null, null, null, "- Seleccione -", "0");
+                ViewBag.SupplierList = FunctionComun.LoadSelectListItem(suppliers, "SupplierName", "IdEntity", null, null, null, "- Seleccione -", "0");
             }
         }
 
@@ -379,22 +379,22 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                     wss.Credentials = new NetworkCredential(user, pwd);
                     ZMM_WS_RECEPCION_MAT_SERVResponse wsr = wss.ZMM_WS_RECEPCION_MAT_SERV(zw);
                     DataTable data = new DataTable();
-                    DataColumn colDesc = new DataColumn("TipoDoc", typeof(string));
-                    data.Columns.Add(colDesc);
-                    DataColumn colDsff = new DataColumn("NumDoc", typeof(string));
-                    data.Columns.Add(colDsff);
-                    DataColumn colIncr = new DataColumn("RutProveedor", typeof(string));
-                    data.Columns.Add(colIncr);
-                    DataColumn colFdp = new DataColumn("NombreProveedor", typeof(string));
-                    data.Columns.Add(colFdp);
-                    DataColumn colFdec = new DataColumn("BodegaRecepcion", typeof(string));
-                    data.Columns.Add(colFdec);
-                    DataColumn colFdr = new DataColumn("MontoRecepcionado", typeof(string));
-                    data.Columns.Add(colFdr);
-                    DataColumn colFdre = new DataColumn("NumOC", typeof(string));
-                    data.Columns.Add(colFdre);
-                    DataColumn colFdts = new DataColumn("FechaRecepcion", typeof(string));
-                    data.Columns.Add(colFdts);
+                    DataColumn colTipoDoc = new DataColumn("TipoDoc", typeof(string));
+                    data.Columns.Add(colTipoDoc);
+                    DataColumn colNumDoc = new DataColumn("NumDoc", typeof(string));
+                    data.Columns.Add(colNumDoc);
+                    DataColumn colRutProveedor = new DataColumn("RutProveedor", typeof(string));
+                    data.Columns.Add(colRutProveedor);
+                    DataColumn colNombreProveedor = new DataColumn("NombreProveedor", typeof(string));
+                    data.Columns.Add(colNombreProveedor);
+                    DataColumn colBodegaRecepcion = new DataColumn("BodegaRecepcion", typeof(string));
+                    data.Columns.Add(colBodegaRecepcion);
+                    DataColumn colMontoRecepcionado = new DataColumn("MontoRecepcionado", typeof(string));
+                    data.Columns.Add(colMontoRecepcionado);
+                    DataColumn colNumOC = new DataColumn("NumOC", typeof(string));
+                    data.Columns.Add(colNumOC);
+                    DataColumn colFechaRecepcion = new DataColumn("FechaRecepcion", typeof(string));
+                    data.Columns.Add(colFechaRecepcion);
                     foreach (MIROLIX.SGR.Web.WebSite.Areas.SGR.WSRecepciones.ZMM_ES_SALIDA_RECEP_MAT_SERV regs in wsr.T_SALIDA)
                     {
                         DataRow dri = data.NewRow();
