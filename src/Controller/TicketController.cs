@@ -177,35 +177,35 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                 model.IdDocumentType = idDocumentType;
                 List<PritadorDocumentTicket> listDocumentSelected = new List<PritadorDocumentTicket>();
 
-                string[] StringComplet = details.Split(new char[] { ';', ';' });
-                foreach (string detailss in StringComplet)
+                string[] detailRows = details.Split(new char[] { ';', ';' });
+                foreach (string detail in detailRows)
                 {
-                    if (detailss != string.Empty)
+                    if (detail != string.Empty)
                     {
-                        PritadorDocumentTicket docuemnt = new PritadorDocumentTicket();
-                        docuemnt.IdTicket = 0;
-                        docuemnt.IdDocumentType = idDocumentType;
-                        string Number = detailss.Split('|')[0];
+                        PritadorDocumentTicket documentTicket = new PritadorDocumentTicket();
+                        documentTicket.IdTicket = 0;
+                        documentTicket.IdDocumentType = idDocumentType;
+                        string Number = detail.Split('|')[0];
                         long x = 0;
                         long.TryParse(Number, out x);
-                        docuemnt.Number = x;
-                        docuemnt.InvoicingType = detailss.Split('|')[1];
-                        docuemnt.Description = "";
-                        docuemnt.NDocument = detailss.Split('|')[3];
-                        docuemnt.FechaOC = (detailss.Split('|')[4] == "" ? (DateTime?)null : Convert.ToDateTime(detailss.Split('|')[4]));
-                        docuemnt.FechaEntrega = (detailss.Split('|')[5] == "" ? (DateTime?)null : Convert.ToDateTime(detailss.Split('|')[5]));
-                        docuemnt.MontoOC = detailss.Split('|')[6];
-                        docuemnt.MontoRecepcionado = detailss.Split('|')[7];
-                        docuemnt.FechaRecepcion = (detailss.Split('|')[8] == "" ? (DateTime?)null : Convert.ToDateTime(detailss.Split('|')[8]));
-                        docuemnt.FechaEmision = (detailss.Split('|')[9] == "" ? (DateTime?)null : Convert.ToDateTime(detailss.Split('|')[9]));
-                        docuemnt.FechaVencimiento = (detailss.Split('|')[10] == "" ? (DateTime?)null : Convert.ToDateTime(detailss.Split('|')[10]));
-                        docuemnt.MontoAfecto = detailss.Split('|')[11];
-                        docuemnt.MontoExento = detailss.Split('|')[12];
-                        docuemnt.IVA = detailss.Split('|')[13];
-                        docuemnt.OtrosImpuestos = detailss.Split('|')[14];
-                        docuemnt.MontoTotal = detailss.Split('|')[15];
+                        documentTicket.Number = x;
+                        documentTicket.InvoicingType = detail.Split('|')[1];
+                        documentTicket.Description = "";
+                        documentTicket.NDocument = detail.Split('|')[3];
+                        documentTicket.FechaOC = (detail.Split('|')[4] == "" ? (DateTime?)null : Convert.ToDateTime(detail.Split('|')[4]));
+                        documentTicket.FechaEntrega = (detail.Split('|')[5] == "" ? (DateTime?)null : Convert.ToDateTime(detail.Split('|')[5]));
+                        documentTicket.MontoOC = detail.Split('|')[6];
+                        documentTicket.MontoRecepcionado = detail.Split('|')[7];
+                        documentTicket.FechaRecepcion = (detail.Split('|')[8] == "" ? (DateTime?)null : Convert.ToDateTime(detail.Split('|')[8]));
+                        documentTicket.FechaEmision = (detail.Split('|')[9] == "" ? (DateTime?)null : Convert.ToDateTime(detail.Split('|')[9]));
+                        documentTicket.FechaVencimiento = (detail.Split('|')[10] == "" ? (DateTime?)null : Convert.ToDateTime(detail.Split('|')[10]));
+                        documentTicket.MontoAfecto = detail.Split('|')[11];
+                        documentTicket.MontoExento = detail.Split('|')[12];
+                        documentTicket.IVA = detail.Split('|')[13];
+                        documentTicket.OtrosImpuestos = detail.Split('|')[14];
+                        documentTicket.MontoTotal = detail.Split('|')[15];
 
-                        listDocumentSelected.Add(docuemnt);
+                        listDocumentSelected.Add(documentTicket);
                     }
 
 
@@ -340,19 +340,19 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
             {
                 foreach (DataRow item in dtAttachment.Rows)
                 {
-                    PritadorAttachment filesList = new PritadorAttachment();
-                    filesList.ContainerName = item["ContainerName"].ToString();
-                    filesList.ContentType = item["ContentType"].ToString();
-                    filesList.CreatedAt = DateTime.Parse(item["CreatedAt"].ToString());
-                    filesList.Description = item["Description"].ToString();
-                    filesList.FileContent = (byte[])item["FileContent"];
-                    filesList.FileName = item["FileName"].ToString();
-                    filesList.FileSize = ((item["FileSize"].ToString() == "") ? (long?)null : long.Parse(item["FileSize"].ToString()));
-                    filesList.IdAttachment = ((item["IdAttachment"].ToString() == "") ? 0 : long.Parse(item["IdAttachment"].ToString()));
-                    filesList.IdTicket = ((item["IdTicket"].ToString() == "") ? 0 : long.Parse(item["IdTicket"].ToString()));
-                    filesList.URLBlod = item["URLBlod"].ToString();
-                    filesList.UserUpload = item["UserUpload"].ToString();
-                    pritadorAttachmentList.Add(filesList);
+                    PritadorAttachment attachment = new PritadorAttachment();
+                    attachment.ContainerName = item["ContainerName"].ToString();
+                    attachment.ContentType = item["ContentType"].ToString();
+                    attachment.CreatedAt = DateTime.Parse(item["CreatedAt"].ToString());
+                    attachment.Description = item["Description"].ToString();
+                    attachment.FileContent = (byte[])item["FileContent"];
+                    attachment.FileName = item["FileName"].ToString();
+                    attachment.FileSize = ((item["FileSize"].ToString() == "") ? (long?)null : long.Parse(item["FileSize"].ToString()));
+                    attachment.IdAttachment = ((item["IdAttachment"].ToString() == "") ? 0 : long.Parse(item["IdAttachment"].ToString()));
+                    attachment.IdTicket = ((item["IdTicket"].ToString() == "") ? 0 : long.Parse(item["IdTicket"].ToString()));
+                    attachment.URLBlod = item["URLBlod"].ToString();
+                    attachment.UserUpload = item["UserUpload"].ToString();
+                    pritadorAttachmentList.Add(attachment);
                 }
                 Session["ListAttachment" + User.Identity.GetUserId()] = pritadorAttachmentList;
                 ViewBag.IdTicket = model.IdTicket;
@@ -385,42 +385,42 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                 ticket.Description = Request.Params["Body"].ToString();
                 ticket.IdCompany = Session["empresa_seleccionada"].ToString();
                 DocumentTicket bDocumentTicket = new DocumentTicket(false);
-                string texter = Request["DocumentDataArray"];
+                string documentData = Request["DocumentDataArray"];
 
                 
 
-                string[] documentRows = texter.Split('|').Select(n => Convert.ToString(n)).ToArray();
+                string[] documentRows = documentData.Split('|');
 
-                List<PritadorDocumentTicket> listdocument2 = new List<PritadorDocumentTicket>();
+                List<PritadorDocumentTicket> listDocumentSelected = new List<PritadorDocumentTicket>();
 
-                foreach (string documentpregunta4 in documentRows)
+                foreach (string documentRow in documentRows)
                 {
-                    PritadorDocumentTicket pregunta = new PritadorDocumentTicket();
+                    PritadorDocumentTicket documentTicket = new PritadorDocumentTicket();
 
-                    string[] values = documentpregunta4.Split(';').Select(n => Convert.ToString(n)).ToArray();
-                    if (documentpregunta4 == "") break;
-                    pregunta.IdTicket = ticket.IdTicket;
-                    pregunta.IdDocumentType = Convert.ToInt32(values[16]);
-                    pregunta.Number = Convert.ToInt64(values[0].ToString());
-                    pregunta.InvoicingType = values[1];
-                    pregunta.Description = values[2];
-                    pregunta.NDocument = values[3];
-                    pregunta.FechaOC = (values[4] == "" ? (DateTime?)null : Convert.ToDateTime(values[4]));
-                    pregunta.FechaEntrega = (values[5] == "" ? (DateTime?)null : Convert.ToDateTime(values[5]));
-                    pregunta.MontoOC = values[6];
-                    pregunta.MontoRecepcionado = values[7];
-                    pregunta.FechaRecepcion = (values[8] == "" ? (DateTime?)null : Convert.ToDateTime(values[8]));
-                    pregunta.FechaEmision = (values[9] == "" ? (DateTime?)null : Convert.ToDateTime(values[9]));
-                    pregunta.FechaVencimiento = (values[10] == "" ? (DateTime?)null : Convert.ToDateTime(values[10]));
-                    pregunta.MontoAfecto = values[11];
-                    pregunta.MontoExento = values[12];
-                    pregunta.IVA = values[13];
-                    pregunta.OtrosImpuestos = values[14];
-                    pregunta.MontoTotal = values[15];
-                    listdocument2.Add(pregunta);
+                    string[] values = documentRow.Split(';');
+                    if (documentRow == "") break;
+                    documentTicket.IdTicket = ticket.IdTicket;
+                    documentTicket.IdDocumentType = Convert.ToInt32(values[16]);
+                    documentTicket.Number = Convert.ToInt64(values[0]);
+                    documentTicket.InvoicingType = values[1];
+                    documentTicket.Description = values[2];
+                    documentTicket.NDocument = values[3];
+                    documentTicket.FechaOC = (values[4] == "" ? (DateTime?)null : Convert.ToDateTime(values[4]));
+                    documentTicket.FechaEntrega = (values[5] == "" ? (DateTime?)null : Convert.ToDateTime(values[5]));
+                    documentTicket.MontoOC = values[6];
+                    documentTicket.MontoRecepcionado = values[7];
+                    documentTicket.FechaRecepcion = (values[8] == "" ? (DateTime?)null : Convert.ToDateTime(values[8]));
+                    documentTicket.FechaEmision = (values[9] == "" ? (DateTime?)null : Convert.ToDateTime(values[9]));
+                    documentTicket.FechaVencimiento = (values[10] == "" ? (DateTime?)null : Convert.ToDateTime(values[10]));
+                    documentTicket.MontoAfecto = values[11];
+                    documentTicket.MontoExento = values[12];
+                    documentTicket.IVA = values[13];
+                    documentTicket.OtrosImpuestos = values[14];
+                    documentTicket.MontoTotal = values[15];
+                    listDocumentSelected.Add(documentTicket);
                 }
 
-                this.ViewBag.ListDocumentSelected = listdocument2;
+                this.ViewBag.ListDocumentSelected = listDocumentSelected;
 
                 if (!new CustomAuthorizeUserAttribute().CustomIsSupplierOfUser(User.Identity.GetUserId(), model.SupplierRut) || (model.IdTicket != 0 && !IsTicketOfUser(model.IdTicket)))
                 {
@@ -431,7 +431,7 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                 if (model.IdTicket == 0)
                 {
                     ticket.IdStatus = 2;
-                    ticket.IdTicket = bTicket.InsertOne(ticket, listdocument2, model.Body, pritadorAttachmentList);
+                    ticket.IdTicket = bTicket.InsertOne(ticket, listDocumentSelected, model.Body, pritadorAttachmentList);
                     this.Result = bTicket.Result;
                     if (this.Result.HasError)
                     {
@@ -538,7 +538,7 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                     ticket.IdTicket = model.IdTicket;
                     ticket.IdCompany = Session["empresa_seleccionada"].ToString();
                     bool UpdateTicket;
-                    UpdateTicket = bTicket.UpdateOne(ticket, listdocument2, model.Body, pritadorAttachmentList);
+                    UpdateTicket = bTicket.UpdateOne(ticket, listDocumentSelected, model.Body, pritadorAttachmentList);
                     this.Result = bTicket.Result;
                     if (this.Result.HasError)
                     {
@@ -747,7 +747,7 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
             int length = int.Parse(Request["length"].ToString());
             string dir = Request["order[0][dir]"].ToString();
             string col = Request["order[0][column]"].ToString();
-            string ss = Request["search[value]"].ToString();
+            string search = Request["search[value]"].ToString();
             string filter = string.Empty;
             string Company = Session["empresa_seleccionada"].ToString();
 
@@ -770,7 +770,7 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
 
 
             TicketBusiness bTicket2 = new TicketBusiness(this.TransactionScopeEnabled);
-            DataTable dtTicket = bTicket2.SelectPaginated(draw, start, length, dir, col, ss, Contain, IdTicket, IdUser, IdStatus, IdDocumentType, IdPriority, SupplierRut, fechaDesde2, fechaHasta2, Company);
+            DataTable dtTicket = bTicket2.SelectPaginated(draw, start, length, dir, col, search, Contain, IdTicket, IdUser, IdStatus, IdDocumentType, IdPriority, SupplierRut, fechaDesde2, fechaHasta2, Company);
             this.Result = bTicket2.Result;
             long Count = 0;
             if (dtTicket != null && dtTicket.Rows.Count > 0)
@@ -832,24 +832,24 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                     Proveedor = "0";
                 if (Proveedor != "0")
                 {
-                    WSOrdenesdeCompra.ZMM_WS_VER_ORDENES_COMPRA waux = new WSOrdenesdeCompra.ZMM_WS_VER_ORDENES_COMPRA();
-                    WSOrdenesdeCompra.zmm_ws_voc see = new WSOrdenesdeCompra.zmm_ws_voc();
-                    see.Url = ConfigurationManager.AppSettings["urlWSOC"];
-                    waux.E_TABLA = new WSOrdenesdeCompra.ZMM_T_OUT_OC[0];
-                    waux.I_FECHAD = FechaDesde;
-                    waux.I_FECHAH = FechaHasta;
-                    waux.I_NUMOC = OrdenCompra;
-                    waux.I_ORGCOMP = "";
-                    waux.I_RUTPROV = Proveedor;
+                    WSOrdenesdeCompra.ZMM_WS_VER_ORDENES_COMPRA request = new WSOrdenesdeCompra.ZMM_WS_VER_ORDENES_COMPRA();
+                    WSOrdenesdeCompra.zmm_ws_voc service = new WSOrdenesdeCompra.zmm_ws_voc();
+                    service.Url = ConfigurationManager.AppSettings["urlWSOC"];
+                    request.E_TABLA = new WSOrdenesdeCompra.ZMM_T_OUT_OC[0];
+                    request.I_FECHAD = FechaDesde;
+                    request.I_FECHAH = FechaHasta;
+                    request.I_NUMOC = OrdenCompra;
+                    request.I_ORGCOMP = "";
+                    request.I_RUTPROV = Proveedor;
 
                     string user = ConfigurationManager.AppSettings["UserWSOc"];
                     string password = ConfigurationManager.AppSettings["PwdWSOc"];
 
-                    see.Credentials = new System.Net.NetworkCredential(user, password);
+                    service.Credentials = new System.Net.NetworkCredential(user, password);
 
-                    WSOrdenesdeCompra.ZMM_WS_VER_ORDENES_COMPRAResponse resul = see.ZMM_WS_VER_ORDENES_COMPRA(waux);
+                    WSOrdenesdeCompra.ZMM_WS_VER_ORDENES_COMPRAResponse response = service.ZMM_WS_VER_ORDENES_COMPRA(request);
 
-                    foreach (WSOrdenesdeCompra.ZMM_T_OUT_OC oc in resul.E_TABLA)
+                    foreach (WSOrdenesdeCompra.ZMM_T_OUT_OC oc in response.E_TABLA)
                     {
                         Count++;
                         List<string> fila = new List<string>();
@@ -918,59 +918,59 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                     proveedor = "0";
                 if (proveedor != "0")
                 {
-                    WSFacturasRecibidas.ZSD_WS_FACTURAS_RECIBIDAS waux = new WSFacturasRecibidas.ZSD_WS_FACTURAS_RECIBIDAS();
-                    WSFacturasRecibidas.ZWS_FACTURAS_RECIBIDAS see = new WSFacturasRecibidas.ZWS_FACTURAS_RECIBIDAS();
-                    see.Url = ConfigurationManager.AppSettings["urlWSFactura"];
-                    waux.T_SALIDA = new WSFacturasRecibidas.ZSD_ES_SALIDA_FAC_REC [0];
-                    waux.I_BUKRS = "CL02";
-                    waux.I_ESTADO = estado;
-                    waux.I_FPAGO1 = fPagoDesde;
-                    waux.I_FPAGO2 = fPagoHasta;
-                    waux.I_FVENC1 = fVencDesde;
-                    waux.I_FVENC2 = fVencHasta;
-                    waux.I_LIFNR = proveedor;
-                    waux.I_TPAGO = tipoPago;
-                    waux.I_XBLNR = folio;
+                    WSFacturasRecibidas.ZSD_WS_FACTURAS_RECIBIDAS request = new WSFacturasRecibidas.ZSD_WS_FACTURAS_RECIBIDAS();
+                    WSFacturasRecibidas.ZWS_FACTURAS_RECIBIDAS service = new WSFacturasRecibidas.ZWS_FACTURAS_RECIBIDAS();
+                    service.Url = ConfigurationManager.AppSettings["urlWSFactura"];
+                    request.T_SALIDA = new WSFacturasRecibidas.ZSD_ES_SALIDA_FAC_REC [0];
+                    request.I_BUKRS = "CL02";
+                    request.I_ESTADO = estado;
+                    request.I_FPAGO1 = fPagoDesde;
+                    request.I_FPAGO2 = fPagoHasta;
+                    request.I_FVENC1 = fVencDesde;
+                    request.I_FVENC2 = fVencHasta;
+                    request.I_LIFNR = proveedor;
+                    request.I_TPAGO = tipoPago;
+                    request.I_XBLNR = folio;
 
                     string user = ConfigurationManager.AppSettings["UserWSOc"];
                     string password = ConfigurationManager.AppSettings["PwdWSOc"];
 
-                    see.Credentials = new System.Net.NetworkCredential(user, password);
+                    service.Credentials = new System.Net.NetworkCredential(user, password);
 
-                    WSFacturasRecibidas.ZSD_WS_FACTURAS_RECIBIDASResponse resul = see.ZSD_WS_FACTURAS_RECIBIDAS(waux);
+                    WSFacturasRecibidas.ZSD_WS_FACTURAS_RECIBIDASResponse response = service.ZSD_WS_FACTURAS_RECIBIDAS(request);
 
-                    foreach (var facturas in resul.T_SALIDA)
+                    foreach (var factura in response.T_SALIDA)
                     {
                         Count++;
                         List<string> fila = new List<string>();
-                        if (facturas.XBLNR == "")
+                        if (factura.XBLNR == "")
                         {
                             fila.Add(" ");
                         }
                         else
                         {
-                            fila.Add(facturas.XBLNR);
+                            fila.Add(factura.XBLNR);
                         }
                         
-                        fila.Add(facturas.TIDOC);
-                        fila.Add(facturas.XBLNR);
-                        fila.Add(facturas.LIFNR);
-                        fila.Add(facturas.NAME1);
-                        fila.Add(facturas.BLDAT);
-                        fila.Add(facturas.FVENC);
-                        fila.Add(facturas.AFECTO.ToString());
-                        fila.Add(facturas.EXENTO.ToString());
-                        fila.Add(facturas.MONIVA.ToString());
-                        fila.Add(facturas.MONIMP.ToString());
-                        fila.Add(facturas.WRTBR.ToString());
-                        fila.Add(facturas.SALDO.ToString());
-                        fila.Add(facturas.ESTADO);
-                        fila.Add(facturas.FPAGO);
-                        fila.Add(facturas.TPAGO);                                                
-                        fila.Add(facturas.BELNR);
-                        fila.Add(facturas.BUKRS);
-                        fila.Add(facturas.XBLNR);
-                        fila.Add(facturas.XBLNR);
+                        fila.Add(factura.TIDOC);
+                        fila.Add(factura.XBLNR);
+                        fila.Add(factura.LIFNR);
+                        fila.Add(factura.NAME1);
+                        fila.Add(factura.BLDAT);
+                        fila.Add(factura.FVENC);
+                        fila.Add(factura.AFECTO.ToString());
+                        fila.Add(factura.EXENTO.ToString());
+                        fila.Add(factura.MONIVA.ToString());
+                        fila.Add(factura.MONIMP.ToString());
+                        fila.Add(factura.WRTBR.ToString());
+                        fila.Add(factura.SALDO.ToString());
+                        fila.Add(factura.ESTADO);
+                        fila.Add(factura.FPAGO);
+                        fila.Add(factura.TPAGO);                                                
+                        fila.Add(factura.BELNR);
+                        fila.Add(factura.BUKRS);
+                        fila.Add(factura.XBLNR);
+                        fila.Add(factura.XBLNR);
                         pages.data.Add(fila.ToArray());
 
                     }
@@ -1019,36 +1019,36 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                     Proveedor = "0";
                 if (Proveedor != "0")
                 {
-                    WSRecepciones.ZMM_WS_RECEPCION_MAT_SERV waux = new WSRecepciones.ZMM_WS_RECEPCION_MAT_SERV();
-                    WSRecepciones.ZWS_RECEPCION_MAT_SERV see = new WSRecepciones.ZWS_RECEPCION_MAT_SERV();
-                    see.Url = ConfigurationManager.AppSettings["urlWSRecepcion"];
-                    waux.T_SALIDA = new WSRecepciones.ZMM_ES_SALIDA_RECEP_MAT_SERV [0];
-                    waux.I_AEDAT = FechaDesde;
-                    waux.I_BEDAT = FechaHasta; 
-                    waux.I_EBELN = OrdenCompra;
-                    waux.I_EKORG = "";
-                    waux.I_LIFNR = Proveedor;
+                    WSRecepciones.ZMM_WS_RECEPCION_MAT_SERV request = new WSRecepciones.ZMM_WS_RECEPCION_MAT_SERV();
+                    WSRecepciones.ZWS_RECEPCION_MAT_SERV service = new WSRecepciones.ZWS_RECEPCION_MAT_SERV();
+                    service.Url = ConfigurationManager.AppSettings["urlWSRecepcion"];
+                    request.T_SALIDA = new WSRecepciones.ZMM_ES_SALIDA_RECEP_MAT_SERV [0];
+                    request.I_AEDAT = FechaDesde;
+                    request.I_BEDAT = FechaHasta; 
+                    request.I_EBELN = OrdenCompra;
+                    request.I_EKORG = "";
+                    request.I_LIFNR = Proveedor;
                                         
                     string user = ConfigurationManager.AppSettings["UserWSOc"];
                     string password = ConfigurationManager.AppSettings["PwdWSOc"];
 
-                    see.Credentials = new System.Net.NetworkCredential(user, password);
+                    service.Credentials = new System.Net.NetworkCredential(user, password);
 
-                    WSRecepciones.ZMM_WS_RECEPCION_MAT_SERVResponse resul = see.ZMM_WS_RECEPCION_MAT_SERV(waux);
+                    WSRecepciones.ZMM_WS_RECEPCION_MAT_SERVResponse response = service.ZMM_WS_RECEPCION_MAT_SERV(request);
 
-                    foreach (var Recepciones in resul.T_SALIDA)
+                    foreach (var recepcion in response.T_SALIDA)
                     {
                         Count++;
                         List<string> fila = new List<string>();
-                        fila.Add(Recepciones.NUDOC);
-                        fila.Add(Recepciones.TIDOC);
-                        fila.Add(Recepciones.NUDOC);
-                        fila.Add(Recepciones.LIFNR);
-                        fila.Add(Recepciones.NAME1);
-                        fila.Add(Recepciones.LGORT);
-                        fila.Add(Recepciones.KWERT);
-                        fila.Add(Recepciones.EBELN);
-                        fila.Add(Recepciones.CPUDT);
+                        fila.Add(recepcion.NUDOC);
+                        fila.Add(recepcion.TIDOC);
+                        fila.Add(recepcion.NUDOC);
+                        fila.Add(recepcion.LIFNR);
+                        fila.Add(recepcion.NAME1);
+                        fila.Add(recepcion.LGORT);
+                        fila.Add(recepcion.KWERT);
+                        fila.Add(recepcion.EBELN);
+                        fila.Add(recepcion.CPUDT);
                         pages.data.Add(fila.ToArray());
 
                     }
@@ -1485,7 +1485,7 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
 
                 if (tracking.IdStatus == 2)//Nueva Pregunta
                 {
-                    //Se le comunica a adminTicket que el proveedor realizó una nueva pregunta sobre el ticket.
+                    //Se le comunica a adminTicket que el proveedor realizó una nueva documentTicket sobre el ticket.
                     new System.Threading.Thread(() =>
                     {
                         try
@@ -1517,7 +1517,7 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                 }
 
                 if (tracking.IdStatus == 2)
-                    this.TempData["ResultSuccessMessage"] = "La pregunta se guardó con éxito";
+                    this.TempData["ResultSuccessMessage"] = "La documentTicket se guardó con éxito";
                 else
                     this.TempData["ResultSuccessMessage"] = "La respuesta se guardó con éxito";
 
