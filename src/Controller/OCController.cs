@@ -113,10 +113,10 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                     string user = System.Configuration.ConfigurationManager.AppSettings["UserWSOc"];
                     string pass = System.Configuration.ConfigurationManager.AppSettings["PwdWSOc"];
                     voc.Credentials = new NetworkCredential(user, pass);
-                    ZMM_WS_VER_ORDENES_COMPRAResponse otd = voc.ZMM_WS_VER_ORDENES_COMPRA(req);
+                    ZMM_WS_VER_ORDENES_COMPRAResponse response = voc.ZMM_WS_VER_ORDENES_COMPRA(req);
                     String strHtml = string.Empty;
 
-                    foreach (ZMM_T_OUT_OC item in otd.E_TABLA)
+                    foreach (ZMM_T_OUT_OC item in response.E_TABLA)
                     {
                         if (valueRow == 0)
                         {
@@ -232,7 +232,7 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
             else
             {
                 UserSupplier bus = new UserSupplier();
-                DataTable resad = bus.SelectByUser(this.User.Identity.GetUserId());
+                DataTable userSuppliers = bus.SelectByUser(this.User.Identity.GetUserId());
                 this.Result = bus.Result;
                 if (this.Result.HasError)
                 {
@@ -240,8 +240,8 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                     EventType.Error, "Supplier LoadSupplierList", this.Result.Exception, User.Identity.GetUserId());
                     this.TempData["ResultErrorMessage"] = "Un error se produjo al cargar el listado de Proveedores.";
                 }
-                if (resad != null && resad.Rows.Count > 0)
-                    filter.Add("scdvar_IdEntity", resad.Rows[0]["IdSupplier"].ToString());
+                if (userSuppliers != null && userSuppliers.Rows.Count > 0)
+                    filter.Add("scdvar_IdEntity", userSuppliers.Rows[0]["IdSupplier"].ToString());
                 else
                     filter.Add("scdvar_IdEntity", "Sin Supplier");
             }
@@ -347,17 +347,17 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                     string user = System.Configuration.ConfigurationManager.AppSettings["UserWSOc"];
                     string pass = System.Configuration.ConfigurationManager.AppSettings["PwdWSOc"];
                     voc.Credentials = new NetworkCredential(user, pass);
-                    ZMM_WS_VER_ORDENES_COMPRAResponse otd = voc.ZMM_WS_VER_ORDENES_COMPRA(req);
+                    ZMM_WS_VER_ORDENES_COMPRAResponse response = voc.ZMM_WS_VER_ORDENES_COMPRA(req);
 
                     NumberFormatInfo provider = new CultureInfo("en-US", false).NumberFormat;
                     
                     List<string> Ordenes = new List<string>();
-                    foreach (ZMM_T_OUT_OC item in otd.E_TABLA)
+                    foreach (ZMM_T_OUT_OC item in response.E_TABLA)
                     {
                         bool flag = false;
-                        foreach(string STRINGC in Ordenes)
+                        foreach(string numOC in Ordenes)
                         {
-                            if(STRINGC == item.NUMOC)
+                            if(numOC == item.NUMOC)
                             {
                                 flag = true;
                             }
@@ -431,10 +431,10 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                     string user = ConfigurationManager.AppSettings["UserWSOc"];
                     string pass = ConfigurationManager.AppSettings["PwdWSOc"];
                     pdf.Credentials = new System.Net.NetworkCredential(user, pass);
-                    ZMM_WS_PDF_OCResponse otd = pdf.ZMM_WS_PDF_OC(req);
-                    string E_RESULTADO = otd.E_RESULTADO;
-                    string E_RESULTADO_OBS = otd.E_RESULTADO_OBS;
-                    string E_XSTRING = otd.E_XSTRING;
+                    ZMM_WS_PDF_OCResponse response = pdf.ZMM_WS_PDF_OC(req);
+                    string E_RESULTADO = response.E_RESULTADO;
+                    string E_RESULTADO_OBS = response.E_RESULTADO_OBS;
+                    string E_XSTRING = response.E_XSTRING;
                     if (E_XSTRING.Equals(String.Empty)) {
                         return null;
                     }
@@ -522,7 +522,7 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                     string user = System.Configuration.ConfigurationManager.AppSettings["UserWSOc"];
                     string pass = System.Configuration.ConfigurationManager.AppSettings["PwdWSOc"];
                     voc.Credentials = new NetworkCredential(user, pass);
-                    ZMM_WS_VER_ORDENES_COMPRAResponse otd = voc.ZMM_WS_VER_ORDENES_COMPRA(req);
+                    ZMM_WS_VER_ORDENES_COMPRAResponse response = voc.ZMM_WS_VER_ORDENES_COMPRA(req);
 
                     /*Arma Data Table*/
                     DataTable dt = new DataTable();
@@ -553,7 +553,7 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                     DataColumn dCPosicion = new DataColumn("Posicion", System.Type.GetType("System.String"));
                     dt.Columns.Add(dCPosicion);
 
-                    foreach (ZMM_T_OUT_OC item in otd.E_TABLA)
+                    foreach (ZMM_T_OUT_OC item in response.E_TABLA)
                     {
 
                         DataRow row = dt.NewRow();
