@@ -1485,7 +1485,7 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
 
                 if (tracking.IdStatus == 2)//Nueva Pregunta
                 {
-                    //Se le comunica a adminTicket que el proveedor realizó una nueva documentTicket sobre el ticket.
+                    //Se le comunica a adminTicket que el proveedor realizó una nueva pregunta sobre el ticket.
                     new System.Threading.Thread(() =>
                     {
                         try
@@ -1517,7 +1517,7 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                 }
 
                 if (tracking.IdStatus == 2)
-                    this.TempData["ResultSuccessMessage"] = "La documentTicket se guardó con éxito";
+                    this.TempData["ResultSuccessMessage"] = "La pregunta se guardó con éxito";
                 else
                     this.TempData["ResultSuccessMessage"] = "La respuesta se guardó con éxito";
 
