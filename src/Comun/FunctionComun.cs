@@ -35,7 +35,7 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Comun
         public static List<SelectListItem> LoadSelectListItem(DataTable dt, string drName, string drValue, string defaultNoData, string selectedValue = null,
         string orderByValue = null, string defaultName = "- Seleccione -", string defaultValue = "")
         {
-            var list = new List<SelectListItem>(); ;
+            var list = new List<SelectListItem>();
 
             if (dt != null && dt.Rows.Count > 0)
             {

@@ -398,7 +398,6 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                 response.recordsFiltered = contador;
                 response.recordsTotal = contador;
                 response.draw = 0;
-                response.draw = 0;
             }
             catch (Exception ex)
             {

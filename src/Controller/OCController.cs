@@ -90,7 +90,6 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
         public ActionResult Details(string Id,string rut)
         {
             OCModels model = new OCModels();
-            FunctionComun.DataTableAjax dataTable = new FunctionComun.DataTableAjax();
             try
             {
 
@@ -349,8 +348,6 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                     voc.Credentials = new NetworkCredential(user, pass);
                     ZMM_WS_VER_ORDENES_COMPRAResponse response = voc.ZMM_WS_VER_ORDENES_COMPRA(req);
 
-                    NumberFormatInfo provider = new CultureInfo("en-US", false).NumberFormat;
-                    
                     List<string> Ordenes = new List<string>();
                     foreach (ZMM_T_OUT_OC item in response.E_TABLA)
                     {
@@ -416,7 +413,6 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                     Proveedor = res.Rows[0]["Rut"].ToString();
                 }
 
-                long contador = 0;
                 if (!new CustomAuthorizeUserAttribute().CustomIsSupplierOfUser(User.Identity.GetUserId(), Proveedor))
                     Proveedor = "0";
                 if (Proveedor != "0"  && OrdenCompra != "")
@@ -432,8 +428,6 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                     string pass = ConfigurationManager.AppSettings["PwdWSOc"];
                     pdf.Credentials = new System.Net.NetworkCredential(user, pass);
                     ZMM_WS_PDF_OCResponse response = pdf.ZMM_WS_PDF_OC(req);
-                    string E_RESULTADO = response.E_RESULTADO;
-                    string E_RESULTADO_OBS = response.E_RESULTADO_OBS;
                     string E_XSTRING = response.E_XSTRING;
                     if (E_XSTRING.Equals(String.Empty)) {
                         return null;
@@ -442,9 +436,6 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                     MemoryStream ms = new MemoryStream(bytesInBase64);
 
                     string strGeneratedFileType = "application/pdf";
-                    string strGeneratedFileName = string.Format("PDF_{0}_{1}.pdf",
-                        Proveedor,
-                        OrdenCompra);
                     return File(ms.ToArray(), strGeneratedFileType);
                 }
                 else
@@ -464,7 +455,6 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
         {
             try
             {
-                FunctionComun.DataTableAjax dataTable = new FunctionComun.DataTableAjax();
                 MIROLIX.SCD.Core core = new MIROLIX.SCD.Core();
                 Dictionary<string, object> filter = new Dictionary<string, object>();
                 filter.Add("scdvar_IdEntity", Proveedor);
@@ -607,11 +597,9 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
 
                     foreach (DataRow dr in dt.Rows)
                     {
-                        int count = 0;
                         foreach (Object o in dr.ItemArray)
                         {
                             sl.SetCellValue(iRow, iColumn, o.ToString());
-                            count++;
                             iColumn++;
                         }
                         iColumn = 1;

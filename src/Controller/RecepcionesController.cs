@@ -63,7 +63,6 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
         public ActionResult Details(string Id, string rut)
         {
             RecepcionesModels model = new RecepcionesModels();
-            FunctionComun.DataTableAjax result = new FunctionComun.DataTableAjax();
 
             try
             {
@@ -322,7 +321,6 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
         /// <returns> Retorna un valor en FileResult.</returns>
         public ActionResult ExportExcel(string OrdenCompra, string OrgComp, string FechaDesde, string FechaHasta, string Proveedor)
         {
-            FunctionComun.DataTableAjax result = new FunctionComun.DataTableAjax();
             try
             {
                 SCD.Core core = new SCD.Core();
@@ -341,7 +339,6 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                 {
                     Proveedor = items.Rows[0]["Rut"].ToString();
                 }
-                long count = 0;
                 if (!new CustomAuthorizeUserAttribute().CustomIsSupplierOfUser(User.Identity.GetUserId(), Proveedor))
                     Proveedor = "0";
                 if (Proveedor != "0")
@@ -398,8 +395,6 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                     foreach (MIROLIX.SGR.Web.WebSite.Areas.SGR.WSRecepciones.ZMM_ES_SALIDA_RECEP_MAT_SERV regs in wsr.T_SALIDA)
                     {
                         DataRow dri = data.NewRow();
-                        count++;
-                        List<string> item = new List<string>();
                         dri["TipoDoc"] = regs.TIDOC;
                         dri["NumDoc"] = regs.NUDOC;
                         dri["RutProveedor"] = regs.LIFNR;
@@ -432,12 +427,10 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                     worksheetColum = 1;
                     foreach (DataRow row in data.Rows)
                     { // Iterate to see data
-                        int x = 0;
                         foreach (var item in row.ItemArray)
                         {
 
                             sl.SetCellValue(worksheetRow, worksheetColum, item.ToString());
-                            x++;
                             worksheetColum++;
                         }
                         worksheetColum = 1;

@@ -3,7 +3,6 @@ using MIROLIX.Core.Business;
 using MIROLIX.Flux;
 using MIROLIX.NTF.Mailing;
 using MIROLIX.SCD;
-using MIROLIX.SCD.Business;
 using MIROLIX.SGR.Business;
 using MIROLIX.SGR.Entities;
 using MIROLIX.SGR.Web.WebSite.Areas.SGR.Authorize;
@@ -378,13 +377,11 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                 loadTicketPriority();
                 TicketBusiness bTicket = new TicketBusiness(false);
                 PritadorTicket ticket = new PritadorTicket();
-                PritadorTracking tracking = new PritadorTracking();
                 ticket.IdPriority = model.IdPriority;
                 ticket.IdSupplier = model.SupplierRut;
                 ticket.IdUser = User.Identity.GetUserId();
                 ticket.Description = Request.Params["Body"].ToString();
                 ticket.IdCompany = Session["empresa_seleccionada"].ToString();
-                DocumentTicket bDocumentTicket = new DocumentTicket(false);
                 string documentData = Request["DocumentDataArray"];
 
                 
@@ -537,8 +534,7 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                     ticket.IdStatus = model.Status;
                     ticket.IdTicket = model.IdTicket;
                     ticket.IdCompany = Session["empresa_seleccionada"].ToString();
-                    bool UpdateTicket;
-                    UpdateTicket = bTicket.UpdateOne(ticket, listDocumentSelected, model.Body, pritadorAttachmentList);
+                    bTicket.UpdateOne(ticket, listDocumentSelected, model.Body, pritadorAttachmentList);
                     this.Result = bTicket.Result;
                     if (this.Result.HasError)
                     {
@@ -637,7 +633,6 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                 sHtml += "</ul>";
             }
 
-            TicketBusiness bTicket = new TicketBusiness(false);
             ViewBag.TReq = "";
 
             ViewBag.IdTicket = IdTicket;
@@ -663,10 +658,7 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
             string content = string.Empty;
             try
             {
-                MIROLIX.SCD.Core s = new MIROLIX.SCD.Core();
-                Container c = new Container();
                 TicketBusiness bt = new TicketBusiness(this.TransactionScopeEnabled);
-                string userId = User.Identity.GetUserId();
                 string[] ticket = ticketSelected.Split(',');
                 foreach (var item in ticket)
                 {
@@ -728,7 +720,6 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
 
         public ActionResult FindTicket_tbl_ajax(string fechaDesde, string fechaHasta, string Contain, string IdTicket, string IdUser, string IdStatus, string IdDocumentType, string IdPriority, string SupplierRut)
         {
-            TicketBusiness bTicket = new TicketBusiness(false);
             FunctionComun.DataTableAjax pages = new FunctionComun.DataTableAjax();
 
 
@@ -748,7 +739,6 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
             string dir = Request["order[0][dir]"].ToString();
             string col = Request["order[0][column]"].ToString();
             string search = Request["search[value]"].ToString();
-            string filter = string.Empty;
             string Company = Session["empresa_seleccionada"].ToString();
 
             if (IdDocumentType == "0") IdDocumentType = null;
@@ -769,9 +759,9 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
 
 
 
-            TicketBusiness bTicket2 = new TicketBusiness(this.TransactionScopeEnabled);
-            DataTable dtTicket = bTicket2.SelectPaginated(draw, start, length, dir, col, search, Contain, IdTicket, IdUser, IdStatus, IdDocumentType, IdPriority, SupplierRut, fechaDesde2, fechaHasta2, Company);
-            this.Result = bTicket2.Result;
+            TicketBusiness bTicket = new TicketBusiness(this.TransactionScopeEnabled);
+            DataTable dtTicket = bTicket.SelectPaginated(draw, start, length, dir, col, search, Contain, IdTicket, IdUser, IdStatus, IdDocumentType, IdPriority, SupplierRut, fechaDesde2, fechaHasta2, Company);
+            this.Result = bTicket.Result;
             long Count = 0;
             if (dtTicket != null && dtTicket.Rows.Count > 0)
             {
@@ -1262,7 +1252,6 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                 Image image = file.ContentType.StartsWith("image/") ? Image.FromStream(ms) : null;
                 if (image != null) image.Dispose();
                 ms.Dispose();
-                string urlFile = string.Empty;
                 am.ContainerName = System.Environment.MachineName;
                 am.FileName = file.FileName.Replace(";", "");
                 am.FileContent = array;
@@ -1542,7 +1531,6 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
         {
             try
             {
-                FunctionComun.DataTableAjax pages = new FunctionComun.DataTableAjax();
                 TicketBusiness bTicket = new TicketBusiness(this.TransactionScopeEnabled);
                 DataTable dt = bTicket.SelectTicketSeleted(selectedDocument);
                 this.Result = bTicket.Result;
@@ -1563,7 +1551,6 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
 
                 int iStartCol = 1;
                 int iColCount = 1;
-                List<Type> colType = new List<Type>();
                 foreach (DataColumn dc in dt.Columns)
                 {
 
@@ -1589,7 +1576,6 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
 
                     sl.SetCellValue(iColCount, iStartCol, dc.ColumnName);
                     sl.SetCellStyle(iColCount, iStartCol, style);
-                    colType.Add(dc.DataType);
                     iStartCol++;
                 }
                 iColCount++;
@@ -1598,13 +1584,10 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                 {
                     if (!new CustomAuthorizeUserAttribute().CustomIsSupplierOfUser(User.Identity.GetUserId(), dr["Rut"].ToString()))
                         continue;
-                    var colManejo = 0;
-
                     foreach (object oItem in dr.ItemArray)
                     {
                         sl.SetCellValue(iColCount, iStartCol, Regex.Replace(oItem.ToString(), "<.*?>", string.Empty));
 
-                        colManejo++;
                         iStartCol++;
                     }
                     iStartCol = 1;

@@ -74,8 +74,6 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                 }
 
                 ViewBag.IdUser = Id;
-                Core.Business.Users bssUsers = new Core.Business.Users(TransactionScopeEnabled);
-
                 var tableSupplier = new SCD.Core();
                 Dictionary<string, object> columnsAndSearchValue = new Dictionary<string, object>();
                 columnsAndSearchValue.Add("scdvar_IsDisabled", false); // false = activos

@@ -36,11 +36,3 @@ namespace MIROLIX.SCD
         }
     }
 }
-
-namespace MIROLIX.SCD.Business
-{
-    /// <summary>The catalogue's container of entities; the area only creates it.</summary>
-    public class Container
-    {
-    }
-}
