@@ -127,14 +127,14 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Comun
             uint secondsDenominator = BitConverter.ToUInt32(propItem.Value, 20);
             float seconds = secondsNumerator / (float)secondsDenominator;
 
-            float coorditate = degrees + (minutes / 60f) + (seconds / 3600f);
+            float coordinate = degrees + (minutes / 60f) + (seconds / 3600f);
 
             string gpsRef = System.Text.Encoding.ASCII.GetString(new byte[] { propItemRef.Value[0] });
 
             if (gpsRef == "S" || gpsRef == "W")
-                coorditate = 0 - coorditate;
+                coordinate = 0 - coordinate;
 
-            return coorditate;
+            return coordinate;
         }
 
         public class DataTableAjax

@@ -81,8 +81,8 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                     zw.I_EBELN = Id;
                     zw.I_EKORG = "";
                     zw.I_LIFNR = rut;
-                    string user = System.Configuration.ConfigurationManager.AppSettings["UserWSOc"]; ;
-                    string pwd = System.Configuration.ConfigurationManager.AppSettings["PwdWSOc"]; ;
+                    string user = System.Configuration.ConfigurationManager.AppSettings["UserWSOc"];
+                    string pwd = System.Configuration.ConfigurationManager.AppSettings["PwdWSOc"];
                     wss.Credentials = new NetworkCredential(user, pwd);
                     ZMM_WS_RECEPCION_MAT_SERVResponse wsr = wss.ZMM_WS_RECEPCION_MAT_SERV(zw);
 
@@ -283,8 +283,8 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                         zw.I_EKORG = "CL03";
                     }
                     zw.I_LIFNR = Proveedor;
-                    string user = System.Configuration.ConfigurationManager.AppSettings["UserWSOc"]; ;
-                    string pwd = System.Configuration.ConfigurationManager.AppSettings["PwdWSOc"]; ;
+                    string user = System.Configuration.ConfigurationManager.AppSettings["UserWSOc"];
+                    string pwd = System.Configuration.ConfigurationManager.AppSettings["PwdWSOc"];
                     wss.Credentials = new NetworkCredential(user, pwd);
                     ZMM_WS_RECEPCION_MAT_SERVResponse wsr = wss.ZMM_WS_RECEPCION_MAT_SERV(zw);
 
@@ -371,8 +371,8 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                         zw.I_EKORG = "CL03";
                     }
                     zw.I_LIFNR = Proveedor;
-                    string user = System.Configuration.ConfigurationManager.AppSettings["UserWSOc"]; ;
-                    string pwd = System.Configuration.ConfigurationManager.AppSettings["PwdWSOc"]; ;
+                    string user = System.Configuration.ConfigurationManager.AppSettings["UserWSOc"];
+                    string pwd = System.Configuration.ConfigurationManager.AppSettings["PwdWSOc"];
                     wss.Credentials = new NetworkCredential(user, pwd);
                     ZMM_WS_RECEPCION_MAT_SERVResponse wsr = wss.ZMM_WS_RECEPCION_MAT_SERV(zw);
                     DataTable data = new DataTable();

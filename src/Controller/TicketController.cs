@@ -438,7 +438,7 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                     }
                     else
                     {
-                        //EnvÃ­o de Email
+                        //Envío de Email
 
 
                         string hostServer = ConfigurationManager.AppSettings["EmailHost"];
@@ -492,7 +492,7 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
 
                             if (company.Name.ToUpper() == "PUERTO DALVOZO")
                             {
-                                body = body.Replace("{@Contacto}", emailContactoDalvozo); ;
+                                body = body.Replace("{@Contacto}", emailContactoDalvozo);
                             }
                             else
                             {
@@ -503,7 +503,7 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                         else
                         {
                             body = body.Replace("{@Empresa}", "PUERTO DALVOZO");
-                            body = body.Replace("{@Contacto}", emailContactoDalvozo); ;
+                            body = body.Replace("{@Contacto}", emailContactoDalvozo);
                         }
 
 
@@ -1384,7 +1384,7 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                 }
 
                 string body = string.Empty;
-                //EnvÃ­o de Email
+                //Envío de Email
 
 
                 string hostServer = ConfigurationManager.AppSettings["EmailHost"];
@@ -1458,7 +1458,7 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
 
                     if (company.Name.ToUpper() == "PUERTO DALVOZO")
                     {
-                        body = body.Replace("{@Contacto}", emailContactoDalvozo); ;
+                        body = body.Replace("{@Contacto}", emailContactoDalvozo);
                     }
                     else
                     {
@@ -1469,7 +1469,7 @@ namespace MIROLIX.SGR.Web.WebSite.Areas.SGR.Controller
                 else
                 {
                     body = body.Replace("{@Empresa}", "PUERTO DALVOZO");
-                    body = body.Replace("{@Contacto}", emailContactoDalvozo); ;
+                    body = body.Replace("{@Contacto}", emailContactoDalvozo);
                 }
 
                 if (tracking.IdStatus == 2)//Nueva Pregunta
